@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public class Waypoint : MonoBehaviour {
+
+	public GameObject nextWaypoint;
+	
+	public string managerName = "WaypointManager";
+	
+	GameObject player;
+
+	// Use this for initialization
+	void Start () {
+		player = GameObject.FindGameObjectWithTag("Player");		
+		// Every waypoint registers itself at start, not only the first one in a chain.
+		WaypointManager.instance.AddWaypoint (transform);
+	}
+	
+	
+	public void OnTriggerEnter(Collider col)
+	{
+		// Reaching a waypoint swaps it for the next one in the chain.
+		if(gameObject.active == true && col.gameObject == player)
+		{
+			WaypointManager.instance.RemoveWaypoint(transform);
+			if(nextWaypoint != null)
+			{
+				WaypointManager.instance.AddWaypoint (nextWaypoint.transform);	
+			}
+		}
+	}
+}
