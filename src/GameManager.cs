@@ -530,6 +530,8 @@ public class GameManager : MonoBehaviour {
         var sound = soundObj.GetComponent<AudioEvent>();
         // SKIP
         showSkipMessage = true;
+        // Waits one frame before polling: the sound starts playing in its Start.
+        yield return 0;
         while( sound.IsPlaying() && !skipCutscene ) {
             yield return 0;
         }
@@ -580,6 +582,8 @@ public class GameManager : MonoBehaviour {
         // Throws if the outro sound for the current difficulty is not assigned.
         var soundObj = Instantiate( soundOutro.gameObject ) as GameObject;
         var sound = soundObj.GetComponent<AudioEvent>();
+        // Waits one frame before polling: the sound starts playing in its Start.
+        yield return 0;
 
         // Real time is used, so the animation delay also passes while the game is paused. -1 marks
         // the animations as already started.

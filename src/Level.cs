@@ -9,9 +9,9 @@ public class Level : MonoBehaviour {
 	public int debugLevelSeqIndex;
 	
 	/// <summary>
-	/// Never assigned here, so it stays a zero vector and the kill volume gets zero size.
+	/// Size of the kill volume below the level, set in the scene.
 	/// </summary>
-	private Vector3 KillVolumeSize;
+	public Vector3 KillVolumeSize;
 	private BoxCollider killVolume;
 	
 	

@@ -66,6 +66,7 @@ namespace Play
                 case "slider": GUI.SetSlider((int)Num(w[1]), Num(w[2])); Host.Step(); break;
                 case "screen": PrintScreen(); break;
                 case "where": PrintWhere(); break;
+                case "load": Application.LoadLevel(rest); Host.Step(); break;
                 default: Console.WriteLine("? " + line + " (see README.md for the commands)"); break;
             }
         }

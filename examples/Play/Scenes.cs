@@ -8,36 +8,103 @@ namespace Play
     public static partial class Scenes
     {
         /// <summary>The prefabs the scenes share, built once.</summary>
-        public static GameObject ManagersPrefab, LevelManagerPrefab;
+        public static GameObject ManagersPrefab, LevelManagersPrefab, LevelManagerPrefab, PlayerPrefab;
+
+        /// <summary>The level sequence: scene name, pretty name, checkpoint, mood line.</summary>
+        public static readonly (string scene, string pretty, bool checkpoint, bool mood)[] Sequence =
+        {
+            ("Hub", "Boot Camp", true, true),
+            ("Corridor", "Long Hall", false, false),
+        };
+
+        // Hooks that the other parts of the start fill (each in its own file Scenes.<Part>.cs).
+        static partial void AddAudioManagers(GameObject managers);    // audio: AudioManager, MusicManager, SgtBarryManager, ...
+        static partial void AddPlayerAudio(GameObject player);        // audio: the player's footsteps and sounds (called by BuildPlayer)
+        static partial void AddBotAudio(GameObject bot);              // audio: a bot's footsteps and sounds (called by BuildBots)
+        static partial void BuildPlayer(ref GameObject player);       // player: the player prefab GameManager spawns
+        static partial void AddHud(GameObject player);                // HUD: HUDManager and its elements (called by BuildPlayer)
+        static partial void BuildBots();                              // bots: the bot prefabs
+        static partial void HubAudio(Transform level);                // audio: reverb volumes, room tone, ambient actors
+        static partial void HubEffects(Transform level);              // effects: the small behaviours
+        static partial void HubPlayerProps(Transform level);          // player/HUD: a target to shoot at, a waypoint chain
+        static partial void RegisterPlayerScenes();
+        static partial void RegisterBotScenes();
 
         public static void RegisterAll()
         {
             Host.Build(BuildPrefabs);
             Host.RegisterScene("PreGame", PreGame);
             Host.RegisterScene("Intro", Intro);
+            Host.RegisterScene("Hub", Hub);
+            Host.RegisterScene("Corridor", Corridor);
+            foreach (GameManager.Difficulty d in new[] { GameManager.Difficulty.Easy, GameManager.Difficulty.Medium, GameManager.Difficulty.Hard })
+                Host.RegisterScene("Outro" + d, Outro);
+            RegisterPlayerScenes();
+            RegisterBotScenes();
         }
 
         static void BuildPrefabs()
         {
+            BuildPlayer(ref PlayerPrefab);
+            if (PlayerPrefab == null)
+            {
+                PlayerPrefab = Prefab(Obj("Player"));
+                PlayerPrefab.tag = "Player";
+                Add<CharacterController>(PlayerPrefab, c => c.center = new Vector3(0, 1, 0));
+                Add<FPSWalkerEnhanced>(PlayerPrefab);
+                GameObject cam = Obj("Main Camera", PlayerPrefab.transform, new Vector3(0, 1.7f, 0));
+                cam.tag = "MainCamera";
+                Add<Camera>(cam);
+                Add<AudioListener>(cam);
+                Add<PostEffectFade>(cam, f => f.FadeShader = Shader.Find("Hidden/Fade"));
+            }
+            BuildBots();
+
             GameObject preCache = Prefab(Obj("PreCache"));
             Add<PreCacheManager>(preCache);
 
-            ManagersPrefab = Prefab(Obj("Managers"));
-            Add<DontDestroyOnLoad>(ManagersPrefab);
-            Add<GameManager>(ManagersPrefab, gm =>
-            {
-                gm.introOnAwake = true;
-                gm.guiSkin = Skin("GameSkin");
-                gm.soundIntro = OneShot("intro_voice", 6f);
-                gm.preCachePrefab = preCache;
-            });
+            ManagersPrefab = Managers(true, preCache);
+            LevelManagersPrefab = Managers(false, preCache);
 
             LevelManagerPrefab = Prefab(Obj("LevelManager"));
             Add<LevelManager>(LevelManagerPrefab, lm =>
             {
-                lm.levelSequence = new LevelDefinition[0];
+                lm.levelSequence = new LevelDefinition[Sequence.Length];
+                for (int i = 0; i < Sequence.Length; i++)
+                    lm.levelSequence[i] = new LevelDefinition
+                    {
+                        levelName = Sequence[i].scene, prettyName = Sequence[i].pretty, isCheckpoint = Sequence[i].checkpoint,
+                        playMoodSound = Sequence[i].mood, description = "Training ground " + (i + 1), thumbnail = Tex("thumb_" + Sequence[i].scene, 64, 48),
+                    };
                 lm.soundCheckpointReached = OneShot("checkpoint_reached");
             });
+        }
+
+        /// <summary>The managers that live across scenes: with the intro (the Intro scene's) or without (a level opened directly).</summary>
+        static GameObject Managers(bool intro, GameObject preCache)
+        {
+            GameObject managers = Prefab(Obj(intro ? "Managers" : "Managers (level)"));
+            Add<DontDestroyOnLoad>(managers);
+            Add<GameManager>(managers, gm =>
+            {
+                gm.introOnAwake = intro;
+                gm.guiSkin = Skin("GameSkin");
+                gm.playerPrefab = PlayerPrefab;
+                gm.soundIntro = OneShot("intro_voice", 6f);
+                gm.soundEasyOutro = OneShot("outro_easy", 5f);
+                gm.soundMediumOutro = OneShot("outro_medium", 5f);
+                gm.soundHardOutro = OneShot("outro_hard", 5f);
+                gm.registeredAccessPrefab = OneShot("sara_register_for_access", 3f);
+                gm.payingAccessPrefab = OneShot("sara_buy_for_access", 3f);
+                gm.texRegisteredAccess = Tex("access_registered", 512, 256);
+                gm.texPayingAccess = Tex("access_paying", 512, 256);
+                gm.preCachePrefab = preCache;
+                gm.delayCutsceneAnimation = 1f;
+            });
+            Add<TimeManager>(managers);
+            Add<GUIConsole>(managers, c => c.guiSkin = Skin("ConsoleSkin"));
+            AddAudioManagers(managers);
+            return managers;
         }
 
         static GameObject Camera(string tag = "MainCamera")
@@ -107,11 +174,27 @@ namespace Play
         {
             GameObject cam = Camera();
             Add<PostEffectFade>(cam, f => f.FadeShader = Shader.Find("Hidden/Fade"));
+            Spawner(ManagersPrefab);
+        }
+
+        static void Spawner(GameObject managers)
+        {
             Add<GlobalManager>(Obj("GlobalManager"), g =>
             {
-                g.managersPrefab = ManagersPrefab;
+                g.managersPrefab = managers;
                 g.levelManagerPrefab = LevelManagerPrefab;
             });
+        }
+
+        /// <summary>An ending scene: the cutscene objects the outro animates.</summary>
+        static void Outro()
+        {
+            GameObject cam = Camera();
+            Add<PostEffectFade>(cam, f => f.FadeShader = Shader.Find("Hidden/Fade"));
+            GameObject cutscene = Obj("Cutscene Ship", null, new Vector3(0, 0, 20));
+            cutscene.tag = "CutsceneAnimation";
+            var clip = new AnimationClip { name = "ship_departs", length = 4f };
+            Add<Animation>(cutscene, a => { a.AddClip(clip, clip.name); a.clip = clip; a.playAutomatically = false; });
         }
     }
 }

@@ -281,7 +281,7 @@ namespace UnityEngine
             float dt = Time.deltaTime;
             m_Velocity = dt > 0f ? moved / dt : Vector3.zero;
             foreach (ControllerColliderHit h in hits)
-                if (m_GameObject != null && !m_Destroyed) m_GameObject.SendMessage("OnControllerColliderHit", h, SendMessageOptions.DontRequireReceiver);
+                if (m_GameObject != null && !m_Destroyed) Host.SendPhysics(m_GameObject, "OnControllerColliderHit", h);
             return flags;
         }
     }
@@ -797,7 +797,7 @@ namespace UnityEngine
         static void Send(Collider target, string message, object value)
         {
             GameObject go = target.m_GameObject;
-            if (go != null && !go.m_Destroyed) go.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
+            if (go != null && !go.m_Destroyed) Host.SendPhysics(go, message, value);
         }
 
         static Collision Seen(Collider self, Collider other, Pair p, bool enter, bool fromA)
