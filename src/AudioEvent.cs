@@ -554,19 +554,17 @@ public class AudioEvent : MonoBehaviour
 
         PlayClip(directSoundClips[playNextIndex], "Direct", true, gameObjectTransform.position, newPitch);
 
-        // The "< Length - 1" test skips the last entry of each reverb array. For example, with 3
-        // reverb clips, index 2 plays no reverb.
-        if (playNextIndex < shortReverbSoundClips.Length - 1)
+        if (playNextIndex < shortReverbSoundClips.Length)
         {
             PlayClip(shortReverbSoundClips[playNextIndex], "ShortReverb", true, gameObjectTransform.position, newPitch);
         }
 
-        if (playNextIndex < mediumReverbSoundClips.Length - 1)
+        if (playNextIndex < mediumReverbSoundClips.Length)
         {
             PlayClip(mediumReverbSoundClips[playNextIndex], "MediumReverb", true, gameObjectTransform.position, newPitch);
         }
 
-        if (playNextIndex < longReverbSoundClips.Length - 1)
+        if (playNextIndex < longReverbSoundClips.Length)
         {
             PlayClip(longReverbSoundClips[playNextIndex], "LongReverb", true, gameObjectTransform.position, newPitch);
         }

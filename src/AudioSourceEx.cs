@@ -44,6 +44,7 @@ public class AudioSourceEx : MonoBehaviour
     private float fadeTarget = 1.0f;
     private float fadeSpeed = 0.0f;
     private bool stopWhenFaded = false;
+    private bool fadeCalled = false;
     private float duck = 1.0f;
     private bool started = false;
     private bool paused = false;
@@ -63,12 +64,16 @@ public class AudioSourceEx : MonoBehaviour
         source.velocityUpdateMode = velocityUpdateMode;
         source.ignoreListenerVolume = ignoreListenerVolume;
 
-        // A voice that starts at zero stays silent until FadeIn is called; otherwise a fade in
-        // time (or the crossfade of a sequence) ramps it up from zero.
+        // A voice that starts at zero stays silent until FadeIn is called (which may come before
+        // Start, in the frame the voice is made); otherwise a fade in time (or the crossfade of a
+        // sequence) ramps it up from zero.
         if (volumeStartZero == true)
         {
             fade = 0.0f;
-            fadeTarget = 0.0f;
+            if (fadeCalled == false)
+            {
+                fadeTarget = 0.0f;
+            }
         }
         else if (fadeInTime > 0.0f)
         {
@@ -162,12 +167,14 @@ public class AudioSourceEx : MonoBehaviour
 
     public void FadeIn()
     {
+        fadeCalled = true;
         stopWhenFaded = false;
         StartFade(1.0f, fadeInTime);
     }
 
     public void FadeOut()
     {
+        fadeCalled = true;
         StartFade(0.0f, fadeOutTime);
     }
 

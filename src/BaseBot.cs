@@ -226,7 +226,7 @@ public abstract class BaseBot : MonoBehaviour
 						// off elsewhere are not re-enabled here.
 						if(c.transform.parent.gameObject.active)
 						{
-							c.gameObject.active = false;
+							c.gameObject.active = true;
 						}
 					}
 					foreach(Collider c in ragdollparts)
@@ -524,7 +524,7 @@ public abstract class BaseBot : MonoBehaviour
 			Debug.LogError(name+" is not available in animation. Is it added in the array?");
 	} 
 
-	protected void initAdditiveAnim(ref AnimationState a, string name, bool stopped, float index)
+	protected void initAdditiveAnim(ref AnimationState a, string name, bool stopped, float index = 1.0f)
 	{
 		sanitycheck(name);
 		a = animation[name];
@@ -544,6 +544,7 @@ public abstract class BaseBot : MonoBehaviour
 
 	private void Shutdown()
 	{
+		if(!bAlive) return;
 		Death(null, DeathType.Other);
 		BroadcastMessage("PlayShutdownSound");
 	}

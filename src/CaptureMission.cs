@@ -260,6 +260,16 @@ public class CaptureMission : Mission
 		}
 	}
 	
+	protected override void Update()
+	{
+		// Keeps calling StartMission while Starting, so the mission runs once the exit door is closed.
+		if(state == State.Starting)
+		{
+			StartMission();
+		}
+		base.Update();
+	}
+	
 	protected override void UpdateMission()
 	{	
 		if(missionState == MissionState.Capturing)
@@ -382,6 +392,8 @@ public class CaptureMission : Mission
 			
 			if(group)
 			{
+				// The group counts as one bot alive until OnBotGroupKilled removes it.
+				botsAlive.Add(go);
 				group.OnDeath += new BotGroup.DeathHandler(OnBotGroupKilled);
 			}
 		}

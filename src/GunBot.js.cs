@@ -186,7 +186,7 @@ public class GunBot : BaseBot
 	protected bool UpdatePerception()
 	{
 		//Test for Visibility
-		if (IsPlayerVisible(listenDistance))
+		if (bAlive && IsPlayerVisible(listenDistance))
 		{
 			// Once set, target is never cleared here, so a bot keeps attacking after losing sight.
 			target = player;
@@ -364,9 +364,9 @@ public class GunBot : BaseBot
 			// targetLastPosition lags behind the player; with fireAccuracy 0.25 it closes about
 			// 0.4% of the gap per frame at 60 fps, and the lag lowers hit chance in FireHit.
 			targetLastPosition = Vector3.Lerp(targetLastPosition, target.position, Time.deltaTime * fireAccuracy);
-			// Fires only while botfireDelay < botfireTime < botfireDuration; with the defaults 2
-			// and 2 this range is empty, so the delay and duration must differ for any shot.
-			if (botfireDelay < botfireTime && botfireTime < botfireDuration)
+			// botfireTime counts down from botfireDuration + botfireDelay: it aims for the delay,
+			// then fires for the last botfireDuration seconds.
+			if (botfireTime < botfireDuration)
 			{
 				Fire();
 			}

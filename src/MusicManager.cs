@@ -184,7 +184,7 @@ public class MusicManager : MonoBehaviour
 	
 	void GameStateChanged(GameManager.State state)
 	{
-		if(state == GameManager.State.Died || state == GameManager.State.Menu || state == GameManager.State.Outro)
+		if(state == GameManager.State.Died || state == GameManager.State.AccessRestricted || state == GameManager.State.Outro)
 		{
 			if(combatMusicSound)
 				combatMusicSound.Stop();

@@ -144,6 +144,17 @@ public class PlayBotFootstepAudio : MonoBehaviour
 		}
 	}
 	
+	// The bots' timed footstep messages (SwarmBot) play a step of the walk or run sounds.
+	private void PlayWalkFootsteps()
+	{
+		PlayWalkFootstep(0);
+	}
+	
+	private void PlayRunFootsteps()
+	{
+		PlayRunFootstep(0);
+	}
+	
 	private void PlayRunFootstep(int i)
 	{
 		if (i==0)

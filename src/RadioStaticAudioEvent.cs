@@ -51,8 +51,8 @@ public class RadioStaticAudioEvent : AudioEvent {
 		if (!IsPlaying ())
 		{
 			radioStaticSound.Stop();
-			Destroy (radioStaticSound.transform);
-			Destroy (transform);
+			Destroy (radioStaticSound.gameObject);
+			Destroy (gameObject);
 		}
 	}	
 }

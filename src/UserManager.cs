@@ -88,6 +88,7 @@ public class UserManager : MonoBehaviour {
 	void Awake () {
 		
 		DontDestroyOnLoad(this);
+		defaultResolution = Screen.currentResolution;
 		
 	    if (texCursor)
 	    {

@@ -103,7 +103,7 @@ public class WaypointMission : Mission
 
 		// StartMission may be called repeatedly; the first call copies the waypoint list, later
 		// calls wait in Starting until the exit door is closed.
-		if (state == State.Start) {
+		if (state == State.Inactive) {
 			
 			waypointsLeft = new List<PlayerInsideTrigger>(waypoints);
 			
@@ -333,6 +333,13 @@ public class WaypointMission : Mission
 	#endregion
 	
 	#region Component Overrides
+	
+	protected override void Update() {
+		// Keeps calling StartMission while Starting, so the mission runs once the exit door is closed.
+		if (state == State.Starting)
+			StartMission();
+		base.Update();
+	}
 	
 	protected override void UpdateMission() {
 

@@ -52,10 +52,10 @@ namespace Play
             Box("Floor", s.root, new Vector3(0, -0.5f, length / 2), new Vector3(16, 1, length + 4));
             Box("Wall Left", s.root, new Vector3(-8.5f, 2, length / 2), new Vector3(1, 4, length + 4));
             Box("Wall Right", s.root, new Vector3(8.5f, 2, length / 2), new Vector3(1, 4, length + 4));
-            if (checkpoint) Add<PlayerCheckpoint>(Obj("Checkpoint", s.root, new Vector3(0, 1, 3)));
+            if (checkpoint) Add<PlayerCheckpoint>(Obj("Checkpoint", s.root, new Vector3(0, 1, 1)));
 
-            s.entry = Door("Entry Door", s.root, Vector3.zero, true);
-            s.exit = Door("Exit Door", s.root, new Vector3(0, 0, length), false);
+            s.entry = Door("Entry Door", s.root, Vector3.zero, true, 16f);
+            s.exit = Door("Exit Door", s.root, new Vector3(0, 0, length), false, 16f);
             Add<OnTriggerCloseDoor>(Trigger("Close Entry", s.root, new Vector3(0, 1, 7), new Vector3(16, 3, 1)), t => t.door = s.entry);
             Add<OnDoorClosedPurgeLevels>(s.entry.gameObject, p => p.door = s.entry);
             return s;
@@ -117,6 +117,7 @@ namespace Play
             Add<TeleporterScript>(Trigger("Teleporter Pad", s.root, new Vector3(6, 1, 16), new Vector3(2, 3, 2)), t => t.destination = back.transform);
 
             StreamNext(s, 42f);
+            HubWaypoints(s.root);
             HubAudio(s.root);
             HubEffects(s.root);
             HubPlayerProps(s.root);

@@ -84,8 +84,16 @@ namespace Play
         {
             Console.WriteLine("level " + Application.loadedLevelName + ", time scale " + Time.timeScale);
             GameObject player = GameObject.FindWithTag("Player");
-            if (player)
-                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "player at {0} facing {1:0}", player.transform.position, player.transform.eulerAngles.y));
+            if (!player) return;
+            Transform p = player.transform;
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "player at {0} facing {1:0}", p.position, p.eulerAngles.y));
+            // The bots around, with the turn that faces each (what the player would see).
+            foreach (MonoBehaviour bot in Host.Behaviours<MonoBehaviour>().Where(b => b is BaseBot || b is BaseBot_old || b is GunBot_old || b is SwarmBot_old2))
+            {
+                Vector3 d = bot.transform.position - p.position;
+                float turn = Mathf.DeltaAngle(p.eulerAngles.y, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  {0} at {1:0.0} m, turn {2:0}", bot.name, d.magnitude, turn));
+            }
         }
     }
 }

@@ -15,6 +15,10 @@ namespace Play
         {
             ("Hub", "Boot Camp", true, true),
             ("Corridor", "Long Hall", false, false),
+            ("Tutorial", "Kill Rooms", true, false),
+            ("Waypoints", "Patrol", true, true),
+            ("Waves", "Holdout", true, false),
+            ("Capture", "Take the Yard", true, true),
         };
 
         // Hooks that the other parts of the start fill (each in its own file Scenes.<Part>.cs).
@@ -37,6 +41,11 @@ namespace Play
             Host.RegisterScene("Intro", Intro);
             Host.RegisterScene("Hub", Hub);
             Host.RegisterScene("Corridor", Corridor);
+            Host.RegisterScene("Tutorial", Tutorial);
+            Host.RegisterScene("Waypoints", Waypoints);
+            Host.RegisterScene("Waves", Waves);
+            Host.RegisterScene("Capture", Capture);
+            Host.RegisterScene("MainMenu", MainMenu);
             foreach (GameManager.Difficulty d in new[] { GameManager.Difficulty.Easy, GameManager.Difficulty.Medium, GameManager.Difficulty.Hard })
                 Host.RegisterScene("Outro" + d, Outro);
             RegisterPlayerScenes();
@@ -101,8 +110,10 @@ namespace Play
                 gm.preCachePrefab = preCache;
                 gm.delayCutsceneAnimation = 1f;
             });
+            Add<CheatManager>(managers);
             Add<TimeManager>(managers);
-            Add<GUIConsole>(managers, c => c.guiSkin = Skin("ConsoleSkin"));
+            Add<GUIConsole>(managers, c => { c.guiSkin = Skin("ConsoleSkin"); c.display = true; });
+            AddWaypointManager(managers);
             AddAudioManagers(managers);
             return managers;
         }
@@ -120,6 +131,8 @@ namespace Play
         static void PreGame()
         {
             Camera();
+            // The level manager is there before the user data arrives (UserManager restores progress into it).
+            Add<GlobalManager>(Obj("GlobalManager"), g => { g.levelManagerPrefab = LevelManagerPrefab; g.spawnManagers = false; });
             Add<UserManager>(Obj("UserManager"));
             Add<StreamAdditiveSceneManager>(Obj("StreamAdditiveSceneManager"));
 
@@ -184,6 +197,14 @@ namespace Play
                 g.managersPrefab = managers;
                 g.levelManagerPrefab = LevelManagerPrefab;
             });
+        }
+
+        /// <summary>A menu with one button per level of the sequence; the quality follows the frame rate.</summary>
+        static void MainMenu()
+        {
+            Camera();
+            Add<AutoQuality>(Obj("AutoQuality"));
+            Add<MainMenu>(Obj("MainMenu"), m => m.levelManagerPrefab = LevelManagerPrefab.GetComponent<LevelManager>());
         }
 
         /// <summary>An ending scene: the cutscene objects the outro animates.</summary>

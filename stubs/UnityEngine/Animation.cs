@@ -250,9 +250,9 @@ namespace UnityEngine
                 if (m_Time >= period || m_Time < 0f) m_Time = 0f;
                 return;
             }
-            // Once, Clamp, ClampForever: the time stays within the clip.
+            // Once, Clamp: the time stays within the clip; ClampForever holds the last frame while its time runs on.
             float end = delta > 0f ? Math.Min(t1, len) : Math.Max(t1, 0f);
-            if (hasEvents)
+            if (hasEvents && (delta < 0f || t0 < len))
             {
                 var hits = new List<(float at, AnimationEvent e)>();
                 foreach (AnimationEvent e in evs) Collect(hits, e, e.time, 0f, t0, end, fresh);
@@ -260,7 +260,7 @@ namespace UnityEngine
             }
             bool past = delta > 0f ? t1 >= len : t1 <= 0f;
             if (!past) m_Time = t1;
-            else if (wrap == WrapMode.ClampForever) m_Time = end;
+            else if (wrap == WrapMode.ClampForever) m_Time = delta > 0f ? t1 : end;
             else StopNow();
         }
 

@@ -224,8 +224,11 @@ namespace UnityEngine
         public static bool lockCursor { get; set; }
         public static bool showCursor { get; set; } = true;
         public static Resolution[] resolutions { get { return (Resolution[])s_Resolutions.Clone(); } }
-        /// <summary>The desktop's resolution.</summary>
-        public static Resolution currentResolution { get { return s_Resolutions[s_Resolutions.Length - 1]; } }
+        /// <summary>The monitor's resolution: the desktop's, or the one set in fullscreen.</summary>
+        public static Resolution currentResolution
+        {
+            get { return s_FullScreen ? new Resolution { width = s_Width, height = s_Height, refreshRate = 60 } : s_Resolutions[s_Resolutions.Length - 1]; }
+        }
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             s_Width = width; s_Height = height; s_FullScreen = fullscreen;

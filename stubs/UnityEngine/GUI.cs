@@ -66,6 +66,7 @@ namespace UnityEngine
         static List<GUIItem> s_Screen = new List<GUIItem>();
         static readonly Stack<Vector2> s_Groups = new Stack<Vector2>();
         static string s_ClickText;
+        static int s_ClickNth, s_ClickSeen;
         static Vector2? s_ClickPoint;
         static readonly Dictionary<int, float> s_Sliders = new Dictionary<int, float>();
         static int s_SliderIndex;
@@ -83,7 +84,14 @@ namespace UnityEngine
         // --- host side
         /// <summary>The items drawn in the last frame, back to front.</summary>
         public static IReadOnlyList<GUIItem> Screen { get { return s_Screen; } }
-        public static void Click(string text) { s_ClickText = text; }
+        /// <summary>Clicks the control with that text; "text#2" clicks the second one with it.</summary>
+        public static void Click(string text)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(text, @"^(.+)#(\d+)$");
+            s_ClickText = m.Success ? m.Groups[1].Value : text;
+            s_ClickNth = m.Success ? int.Parse(m.Groups[2].Value) : 1;
+            s_ClickSeen = 0;
+        }
         public static void ClickAt(float x, float y) { s_ClickPoint = new Vector2(x, y); }
         public static void SetSlider(int index, float value) { s_Sliders[index] = value; }
         internal static void Reset() { s_Items.Clear(); s_Screen = new List<GUIItem>(); s_ClickText = null; s_ClickPoint = null; s_Sliders.Clear(); }
@@ -96,7 +104,9 @@ namespace UnityEngine
         }
         internal static void EndFrame()
         {
-            s_Screen = s_Items.Select((item, i) => (item, i)).OrderByDescending(p => p.item.Depth).ThenBy(p => p.i).Select(p => p.item).ToList();
+            s_Screen = new List<GUIItem>(s_Items);
+            if (s_Screen.Any(i => i.Depth != s_Screen[0].Depth))
+                s_Screen = s_Items.Select((item, i) => (item, i)).OrderByDescending(p => p.item.Depth).ThenBy(p => p.i).Select(p => p.item).ToList();
             s_ClickText = null; s_ClickPoint = null; s_Sliders.Clear();
         }
 
@@ -118,7 +128,7 @@ namespace UnityEngine
         internal static bool Clicked(GUIItem item, string label = null)
         {
             if (!enabled) return false;
-            bool hit = (s_ClickText != null && (s_ClickText == item.Text || s_ClickText == label))
+            bool hit = s_ClickText != null && (s_ClickText == item.Text || s_ClickText == label) && ++s_ClickSeen == s_ClickNth
                 || (s_ClickPoint.HasValue && item.Rect.HasValue && item.Rect.Value.Contains(s_ClickPoint.Value));
             if (hit) { s_ClickText = null; s_ClickPoint = null; }
             return hit;

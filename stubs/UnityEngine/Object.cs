@@ -95,7 +95,7 @@ namespace UnityEngine
             if (register) Host.Register(this);
         }
 
-        internal void Attach(Component c) { c.m_GameObject = this; m_Components.Add(c); }
+        internal void Attach(Component c) { c.m_GameObject = this; m_Components.Add(c); Host.s_Version++; }
 
         public Transform transform { get { return m_Transform; } }
         public GameObject gameObject { get { return this; } }

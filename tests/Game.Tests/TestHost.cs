@@ -22,6 +22,7 @@ namespace Game.Tests
 
         public virtual void Dispose()
         {
+            if (Environment.GetEnvironmentVariable("TEST_LOG") is string log) File.AppendAllText(log, "=== " + GetType().Name + "\n" + Output);
             Host.Reset();
             if (File.Exists(PlayerPrefs.FilePath)) File.Delete(PlayerPrefs.FilePath);
         }
@@ -35,6 +36,11 @@ namespace Game.Tests
         {
             Input.SetKey(key, true); Host.Step();
             Input.SetKey(key, false); Host.Step();
+        }
+
+        protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f)
+        {
+            Assert.True(Vector3.Distance(expected, actual) <= tolerance, "expected " + expected + " but was " + actual);
         }
 
         protected static bool OnScreen(string text) { return GUI.Screen.Any(i => i.Text == text); }

@@ -1,0 +1,43 @@
+// Stand-in for the leg locomotion script package the game used (LegAnimator and its LegState), written
+// from its callers: PlayFootstepAudio and PlayBotFootstepAudio read legStates[0] (left) and [1] (right)
+// each frame and play a step when a leg's cycleTime passes its prelandTime, ready again once the cycle
+// has wrapped below postliftTime; IMController and BaseBot switch the animator off and on (enabled).
+// Each leg's cycle (0..1, wrapping) advances with the character's horizontal movement, one cycle per
+// stride; the right leg runs half a cycle behind the left. Standing still, the legs do not cycle; a
+// jump of more than TeleportDistance in one frame (placing the character) is no step.
+using UnityEngine;
+
+/// <summary>One leg's place in its step cycle, in normalized cycle time (0..1).</summary>
+public class LegState
+{
+    public float cycleTime;
+    public float prelandTime = 0.55f;
+    public float postliftTime = 0.1f;
+}
+
+public class LegAnimator : MonoBehaviour
+{
+    const float StrideLength = 1.6f;
+    const float TeleportDistance = 0.5f;
+
+    public LegState[] legStates;
+    Vector3 lastPosition;
+
+    void Awake()
+    {
+        legStates = new[] { new LegState(), new LegState { cycleTime = 0.5f } };
+        lastPosition = transform.position;
+    }
+
+    void OnEnable() { lastPosition = transform.position; }
+
+    void Update()
+    {
+        Vector3 moved = transform.position - lastPosition;
+        lastPosition = transform.position;
+        moved.y = 0;
+        float advance = moved.magnitude > TeleportDistance ? 0f : moved.magnitude / StrideLength;
+        foreach (LegState leg in legStates)
+            leg.cycleTime = Mathf.Repeat(leg.cycleTime + advance, 1f);
+    }
+}
