@@ -82,17 +82,21 @@ namespace Play
 
         static void PrintWhere()
         {
-            Console.WriteLine("level " + Application.loadedLevelName + ", time scale " + Time.timeScale);
+            Level active = LevelManager.instance ? LevelManager.instance.ActiveLevel : null;
+            Console.WriteLine("level " + Application.loadedLevelName + (active ? " (active: " + active.name + ")" : "") + ", time scale " + Time.timeScale);
             GameObject player = GameObject.FindWithTag("Player");
             if (!player) return;
             Transform p = player.transform;
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "player at {0} facing {1:0}", p.position, p.eulerAngles.y));
-            // The bots around, with the turn that faces each (what the player would see).
-            foreach (MonoBehaviour bot in Host.Behaviours<MonoBehaviour>().Where(b => b is BaseBot || b is BaseBot_old || b is GunBot_old || b is SwarmBot_old2))
+            // The bots around and the HUD's waypoints, with the turn that faces each (what the player would see).
+            var seen = Host.Behaviours<MonoBehaviour>().Where(b => (b is BaseBot bb && bb.health > 0) || b is BaseBot_old || b is GunBot_old || b is SwarmBot_old2)
+                .Select(b => b.transform).ToList();
+            if (WaypointManager.instance) seen.AddRange(WaypointManager.instance.waypoints.Where(w => w));
+            foreach (Transform t in seen)
             {
-                Vector3 d = bot.transform.position - p.position;
+                Vector3 d = t.position - p.position;
                 float turn = Mathf.DeltaAngle(p.eulerAngles.y, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg);
-                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  {0} at {1:0.0} m, turn {2:0}", bot.name, d.magnitude, turn));
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  {0} at {1:0.0} m, turn {2:0}", t.name, d.magnitude, turn));
             }
         }
     }

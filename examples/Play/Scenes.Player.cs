@@ -76,7 +76,7 @@ namespace Play
         {
             player = Prefab(Obj("Player"));
             player.tag = "Player";
-            player.layer = LayerMask.NameToLayer("Ignore Raycast");
+            player.layer = LayerMask.NameToLayer("Player");
             Transform root = player.transform;
             Add<CharacterController>(player, c => { c.center = new Vector3(0, 0.98f, 0); c.height = 1.8f; c.radius = 0.4f; });
 
@@ -242,7 +242,8 @@ namespace Play
         static void OldSchool()
         {
             Segment s = LevelSegment("OldSchool", 24f, false);
-            Object.Instantiate(OldSchoolPlayerPrefab, new Vector3(0, 0, 3), Quaternion.identity);
+            Object.Instantiate(OldSchoolPlayerPrefab);
+            Add<EriksPlayerCheckpoint>(Obj("Erik's Checkpoint", s.root, new Vector3(0, 0, 3)));
             ShootingTarget(s.root, new Vector3(0, 1.7f, 12));
         }
 

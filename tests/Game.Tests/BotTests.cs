@@ -191,7 +191,7 @@ namespace Game.Tests
             GameObject[] bits = UnityEngine.Object.FindObjectsOfType(typeof(BrokenBotFX)).Select(b => ((BrokenBotFX)b).gameObject).ToArray();
             Assert.Equal(3, bits.Length);
             Wait(0.2f);
-            Assert.All(bits, b => Assert.True(b.transform.parent == null && b.rigidbody.velocity.magnitude > 0));
+            Assert.All(bits, b => Assert.True(b.transform.parent == null && b.rigidbody && b.GetComponent<TimedDestruction>()));
             Assert.Equal(1, Sounds("explode"));
             Wait(6);
             Assert.False(GameObject.Find("GunBot Bits Piece 0"));

@@ -160,6 +160,15 @@ namespace Game.Tests
             Press("m");
             Assert.Equal(1, PlayerPrefs.GetInt("AudioMuted", 0));
             Assert.Equal(0f, AudioListener.volume);
+
+            // Alt+Enter goes fullscreen; the settings are there again after a restart.
+            Input.SetKey("left alt", true); Press("return"); Input.SetKey("left alt", false);
+            Assert.True(Screen.fullScreen);
+            Host.Reset();
+            StartGame();
+            Assert.True(UserManager.instance.AudioMuted && UserManager.instance.InvertMouse);
+            Assert.Equal(0.3f, UserManager.instance.AudioVolume);
+            Assert.Equal(10, UserManager.instance.MouseSmoothing);
         }
 
         [Fact]
@@ -253,6 +262,10 @@ namespace Game.Tests
             Assert.Equal(QualityLevel.Fantastic, QualitySettings.currentLevel);
             GUI.Click("Corridor");
             RunUntil(() => Application.loadedLevelName == "Corridor", 2, "the chosen level");
+
+            Host.LoadLevel("OldSchool");
+            Wait(0.1f);
+            Near(new Vector3(0, 0, 3), Player.transform.position, 0.2f);
         }
 
         [Fact]
