@@ -91,23 +91,10 @@ public class IMWeapon : MonoBehaviour {
 		bulletWhizSound.Play();
 	}
 	
-	// returns a direction within the spread (in degrees), gaussian distributed as SMG does
-	Vector3 GetGaussianRandomDirectionWithinAngle(float degrees) {
-		float theta = degrees * Mathf.Deg2Rad;
-		float U, V, s;
-		do {
-			U = Random.Range(-1.0f, 1.0f);
-			V = Random.Range(-1.0f, 1.0f);
-			s = U*U + V*V;
-		} while (s >= 1.0f);
-		s = Mathf.Sqrt((-2.0f * Mathf.Log(s, 2.718f)) / s);
-		return new Vector3((U*s)/3, (V*s)/3, 1/Mathf.Tan(theta));
-	}
-	
 	void FireOneShot(float accuracy) {
 		// Rays start at the camera, not at the gun model.
 		Transform cam = Camera.main.transform;
-		Vector3 direction = cam.TransformDirection(GetGaussianRandomDirectionWithinAngle(accuracy));
+		Vector3 direction = cam.TransformDirection(SMG.GetGaussianRandomDirectionWithinAngle(accuracy));
 		
 		RaycastHit hit;
 		if (Physics.Raycast(cam.position, direction, out hit, range, mask)) {

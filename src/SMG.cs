@@ -146,7 +146,7 @@ public class SMG : MonoBehaviour {
     }
     
     // returns a direction vector determined by accuracy of the weapon gaussian distribution
-    Vector3 GetGaussianRandomDirectionWithinAngle(float degrees)
+    public static Vector3 GetGaussianRandomDirectionWithinAngle(float degrees)
     {
     	// store angle in radians
     	float theta = degrees * Mathf.Deg2Rad;
