@@ -119,6 +119,11 @@ namespace Game.Tests
             Assert.True(OnScreen("L4-100 Boot Camp") && OnScreen("L4-200 Boot Camp") && OnScreen("L4-300 Boot Camp"));
             Assert.Equal(1, GUI.Screen.Count(i => i.Kind == "button" && i.Text == "Play"));
             Assert.Equal(14, GUI.Screen.Count(i => i.Text == "Locked"));
+            GUI.Click("Continue"); Host.Step();
+            Assert.False(GameManager.instance.Paused);
+            // Unlocking the cursor while running brings the menu up too.
+            Screen.lockCursor = false; Host.Step();
+            Assert.True(GameManager.instance.Paused);
             GUI.Click("Play");
             Host.Step();
             Assert.False(GameManager.instance.Paused);

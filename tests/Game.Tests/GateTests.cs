@@ -107,6 +107,8 @@ namespace Game.Tests
             Assert.Contains(reqs, r => r.StartsWith("GameStat,first,loadtime,"));
             Assert.Contains(reqs, r => r.StartsWith("GameStat,first,loadlevel,0,"));
             Assert.Contains("UserData,0|0,0|0", reqs);
+            Wait(50f);
+            Assert.Contains(server.Requests, r => r.StartsWith("GameStat,first,fps,"));
 
             LevelManager.instance.lastUnlockedCheckpoint.levelIndex = 3;
             LevelManager.instance.lastReachedCheckpoint.levelIndex = 3;
