@@ -22,7 +22,6 @@ namespace Game.Tests
 
         public virtual void Dispose()
         {
-            if (Environment.GetEnvironmentVariable("TEST_LOG") is string log) File.AppendAllText(log, "=== " + GetType().Name + "\n" + Output);
             Host.Reset();
             if (File.Exists(PlayerPrefs.FilePath)) File.Delete(PlayerPrefs.FilePath);
         }
