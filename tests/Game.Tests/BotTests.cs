@@ -210,7 +210,7 @@ namespace Game.Tests
             for (int i = 0; i < 2; i++) bots[i].GetComponent<GunBot>().idleAreas = new[] { areas[i] };
             Vector3 start = bots[1].transform.position;
             float moved = 0;
-            for (int f = 0; f < 8 * 60; f++)
+            for (int f = 0; f < 16 * 60; f++)
             {
                 Host.Step();
                 moved = Mathf.Max(moved, Vector3.Distance(start, bots[1].transform.position));

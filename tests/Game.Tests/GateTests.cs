@@ -107,8 +107,7 @@ namespace Game.Tests
             Assert.Contains(reqs, r => r.StartsWith("GameStat,first,loadtime,"));
             Assert.Contains(reqs, r => r.StartsWith("GameStat,first,loadlevel,0,"));
             Assert.Contains("UserData,0|0,0|0", reqs);
-            Wait(50f);
-            Assert.Contains(server.Requests, r => r.StartsWith("GameStat,first,fps,"));
+            RunUntil(() => server.Requests.Any(r => r.StartsWith("GameStat,first,fps,")), 52, "the fps stat after 3000 frames of play");
 
             LevelManager.instance.lastUnlockedCheckpoint.levelIndex = 3;
             LevelManager.instance.lastReachedCheckpoint.levelIndex = 3;
