@@ -167,8 +167,12 @@ namespace Game.Tests
         public void C2_GunBotFiresAimedBurstsAndBreaksUp()
         {
             StartGame();
-            GameObject bot = Place(Vector3.zero, null, (Scenes.GunBotPrefab, new Vector3(0, 0, 5)))[0];
+            // Floor behind the level's start too: a bot strafing off its end would fall into the kill volume.
+            GameObject bot = Place(Vector3.zero, l => Content.Box("Back Floor", l, new Vector3(0, -0.5f, -20), new Vector3(16, 1, 40)), (Scenes.GunBotPrefab, new Vector3(0, 0, 5)))[0];
+            bot.GetComponent<GunBot>().stuckLocationTimeout = 60;   // firing from one spot is not being stuck here
+            var deaths = Deaths(bot);
             Wait(25);
+            Assert.Empty(deaths);
             List<float> shots = s_Player.pains.Select(p => p.time).ToList();
             Assert.Equal(0, s_Player.whiz);
             Assert.True(shots.Count >= 8, shots.Count + " shots");
@@ -182,12 +186,12 @@ namespace Game.Tests
             }
             Assert.True(bursts.Count >= 2);
             Assert.All(bursts.Take(bursts.Count - 1), b => Assert.Equal(4, b.Count));
+            Host.Step();   // a shot's sound starts in the frame after it (the voice plays in its Start)
             Assert.True(Sounds("gunbot_shot") >= shots.Count);
 
-            var deaths = Deaths(bot);
             Blow(bot, 100);
             Host.Step();
-            Assert.Equal(new[] { BaseBot.DeathType.Shot }, deaths);
+            Assert.True(deaths.SequenceEqual(new[] { BaseBot.DeathType.Shot }), "DEATHS " + string.Join(",", deaths) + " health " + bot.GetComponent<GunBot>().health + " errors " + string.Join("|", Host.Errors));
             GameObject[] bits = UnityEngine.Object.FindObjectsOfType(typeof(BrokenBotFX)).Select(b => ((BrokenBotFX)b).gameObject).ToArray();
             Assert.Equal(3, bits.Length);
             Wait(0.2f);
