@@ -100,7 +100,7 @@ namespace UnityEngine
         {
             color = backgroundColor = contentColor = Color.white;
             depth = 0; matrix = Matrix4x4.identity; s_Skin = null; enabled = true;
-            s_Groups.Clear(); GUILayout.Reset();
+            s_Groups.Clear();
         }
         internal static void EndFrame()
         {
@@ -186,7 +186,6 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        internal static void Reset() { }
 
         static GUIItem Item(string kind, string text, GUIStyle style = null) { return GUI.Record(kind, text, null, style); }
 
