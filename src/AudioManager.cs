@@ -156,7 +156,7 @@ public class AudioManager : MonoBehaviour {
 	#region Private Functionality
 	/// <summary>
 	/// On Init the listener is looked up again and ducking sounds are cleared; on Start the
-	/// heartbeat fades out.
+	/// heartbeat fades out, and on Died it fades in.
 	/// </summary>
 	void GameStateChanged(GameManager.State state) {
 		
@@ -173,6 +173,11 @@ public class AudioManager : MonoBehaviour {
 		if (state == GameManager.State.Start)
 		{
 			FadeOutHeartbeat();
+		}
+		
+		if (state == GameManager.State.Died)
+		{
+			FadeInHeartbeat();
 		}
 	}
 	

@@ -290,8 +290,9 @@ public class SgtBarryManager : MonoBehaviour
 	
 	public void PlayComment(Comment comment)
 	{
-		// Comments less than minTimeBetweenComments seconds apart are dropped and not queued.
-		if(Time.time - lastPlayedCommentTime > minTimeBetweenComments)
+		// Comments less than minTimeBetweenComments seconds apart are dropped and not queued; a kill
+		// spree, which comes with the headshot comment it follows, is never dropped.
+		if(comment == Comment.Killspree || Time.time - lastPlayedCommentTime > minTimeBetweenComments)
 		{
 			this.comment = comment;
 			state = State.ReadyForStartNoise;

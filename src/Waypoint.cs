@@ -11,7 +11,9 @@ public class Waypoint : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		player = GameObject.FindGameObjectWithTag("Player");		
-		// Every waypoint registers itself at start, not only the first one in a chain.
+		// Only the first waypoint of a chain registers at start; the rest come in as the player reaches each.
+		foreach(Waypoint w in FindObjectsOfType(typeof(Waypoint)))
+			if(w.nextWaypoint == gameObject) return;
 		WaypointManager.instance.AddWaypoint (transform);
 	}
 	

@@ -147,6 +147,8 @@ namespace Play
                 m.saraChooseNextArea = OneShot("sara_choose_next_area", 1.5f);
                 m.saraReturnToArea = OneShot("sara_return_to_area", 1.5f);
             });
+            // past the exit door, where the sequence wraps around to the Hub: the outro over the radio
+            Add<OnTriggerPlayOutro>(Trigger("Play Outro", s.root, new Vector3(0, 1, 41), new Vector3(16, 3, 1)), t => t.outroPrefab = OneShot("outro_radio", 3f));
             Vector3[] at = { new Vector3(-4, 1, 16), new Vector3(4, 1, 28) };
             for (int i = 0; i < areas.Length; i++)
                 areas[i] = new CaptureMission.CaptureArea

@@ -88,24 +88,37 @@ namespace Play
             });
         }
 
-        /// <summary>The clips whose weights PlayFootstepAudio reads to pick the gait.</summary>
-        static readonly string[] PlayerMotions =
+        static LegMotion Motion(string clip, float speed, string group = "")
         {
-            "upright_hip_jump", "upright_hip_sprint", "upright_hip_idle", "upright_aim_idle",
-            "upright_hip_walk_forward", "upright_aim_walk_forward", "upright_hip_run_forward", "upright_aim_run_forward",
-            "crouched_hip_walk_forward", "crouched_aim_walk_forward", "crouched_hip_run_forward", "crouched_aim_run_forward",
+            return new LegMotion { clip = clip, speed = speed, group = group };
+        }
+
+        /// <summary>
+        /// The motion clips whose weights PlayFootstepAudio reads to pick the gait, at IMController's
+        /// walk, run and sprint speeds, in the stance groups whose weights IMController sets.
+        /// </summary>
+        static readonly LegMotion[] PlayerMotions =
+        {
+            Motion("upright_hip_idle", 0f, "upright_hip"), Motion("upright_hip_walk_forward", 2.374424f, "upright_hip"), Motion("upright_hip_run_forward", 4.624561f, "upright_hip"),
+            Motion("upright_aim_idle", 0f, "upright_aim"), Motion("upright_aim_walk_forward", 2.374424f, "upright_aim"), Motion("upright_aim_run_forward", 4.624561f, "upright_aim"),
+            Motion("crouched_hip_walk_forward", 1.899886f, "crouched_hip"), Motion("crouched_hip_run_forward", 3.704796f, "crouched_hip"),
+            Motion("crouched_aim_walk_forward", 1.899886f, "crouched_aim"), Motion("crouched_aim_run_forward", 3.704796f, "crouched_aim"),
+            Motion("upright_hip_sprint", 8.248858f, "sprint"),
         };
 
-        static readonly string[] BotMotions = { "walk_forward_a", "run_forward_a", "run_forward_b", "run_forward_c" };
+        /// <summary>The bots' walk (normal speed) and runs (rage speed).</summary>
+        static readonly LegMotion[] BotMotions = { Motion("walk_forward_a", 1.5f), Motion("run_forward_a", 3.5f), Motion("run_forward_b", 5f), Motion("run_forward_c", 6.5f) };
 
-        /// <summary>Legs that cycle as the character moves, and the motion clips the footsteps read.</summary>
-        static void Legs(GameObject character, string[] motions)
+        /// <summary>Legs that cycle as the character moves and weight its motion clips, which the footsteps read.</summary>
+        static void Legs(GameObject character, LegMotion[] motions)
         {
-            if (!character.GetComponent<LegAnimator>()) Add<LegAnimator>(character);
+            LegAnimator legs = character.GetComponent<LegAnimator>();
+            if (!legs) legs = Add<LegAnimator>(character);
+            legs.motions = motions;
             Animation anim = character.animation;
             if (!anim) anim = Add<Animation>(character, a => a.playAutomatically = false);
-            foreach (string name in motions)
-                if (anim[name] == null) anim.AddClip(new AnimationClip { name = name, length = 1f }, name);
+            foreach (LegMotion m in motions)
+                if (anim[m.clip] == null) anim.AddClip(new AnimationClip { name = m.clip, length = 1f }, m.clip);
         }
 
         static partial void AddPlayerAudio(GameObject player)

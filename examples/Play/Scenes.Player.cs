@@ -1,6 +1,6 @@
 // The player's part of the start: the player prefab GameManager spawns (IMController with its motor,
 // animation clips, bones, camera chain and weapon), a target in the Hub, the older player path in its
-// own scene "OldSchool" and the small test controller IMC in "IMCTest".
+// own scene "OldSchool" (with an older GunBot) and the small test controller IMC in "IMCTest".
 using UnityEngine;
 using static Play.Content;
 
@@ -206,19 +206,23 @@ namespace Play
             Host.RegisterScene("IMCTest", ImcTest);
         }
 
-        /// <summary>The older player path: FPSWalkerEnhanced with Puppet, MouseLook and SMG.</summary>
+        /// <summary>
+        /// The older player path: FPSWalkerEnhanced with Puppet, MouseLook and SMG. Its transform is the
+        /// centre of its controller (as FPSWalkerEnhanced's ground ray and GunBot_old's sight expect), 1 m
+        /// above its feet; the eyes 1.7 m above them. The HUD takes the bots' LockedFocus.
+        /// </summary>
         static GameObject OldSchoolPlayer()
         {
             GameObject player = Obj("Old School Player");
             player.tag = "Player";
-            Add<CharacterController>(player, c => c.center = new Vector3(0, 1, 0));
+            Add<CharacterController>(player);
             Animation anim = Add<Animation>(player, a => a.playAutomatically = false);
             Clips(anim, 1f, "upright_hip", "upright_aim", "crouch_hip", "crouch_aim", "ch_upright_hip_jump");
             foreach (string stance in new[] { "upright_hip", "upright_aim", "crouch_hip", "crouch_aim" })
                 Clips(anim, 1f, "ch_" + stance + "_look_up", "ch_" + stance + "_look_down");
             Add<Puppet>(player);
             Add<MouseLook>(player, m => m.axes = MouseLook.RotationAxes.MouseX);
-            GameObject cam = Obj("Main Camera", player.transform, new Vector3(0, 1.7f, 0));
+            GameObject cam = Obj("Main Camera", player.transform, new Vector3(0, 0.7f, 0));
             cam.tag = "MainCamera";
             Add<Camera>(cam);
             Add<AudioListener>(cam);
@@ -235,16 +239,18 @@ namespace Play
                 w.bulletWhizPrefab = Snd("bullet_whiz", 0.4f);
             });
             ImpactEffects(player.transform);
+            Hud(player);
             return player;
         }
 
-        /// <summary>A range with the older player path, opened with "load OldSchool".</summary>
+        /// <summary>A range with the older player path, opened with "load OldSchool"; an older GunBot strafes on its right and fires at the player.</summary>
         static void OldSchool()
         {
             Segment s = LevelSegment("OldSchool", 24f, false);
             Object.Instantiate(OldSchoolPlayerPrefab);
-            Add<EriksPlayerCheckpoint>(Obj("Erik's Checkpoint", s.root, new Vector3(0, 0, 3)));
+            Add<EriksPlayerCheckpoint>(Obj("Erik's Checkpoint", s.root, new Vector3(0, 1, 3)));
             ShootingTarget(s.root, new Vector3(0, 1.7f, 12));
+            PlaceBot(OldGunBotPrefab, s.root, new Vector3(5.5f, 0, 3), -90f);
         }
 
         /// <summary>IMC, the small test controller, on a floor: it walks with the arrow keys and 1 toggles its ragdoll.</summary>

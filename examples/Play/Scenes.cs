@@ -69,8 +69,14 @@ namespace Play
             }
             BuildBots();
 
+            // the effects the player's shots instantiate later, warmed up once as each level starts
             GameObject preCache = Prefab(Obj("PreCache"));
-            Add<PreCacheManager>(preCache);
+            ImpactEffectManager impacts = PlayerPrefab.GetComponentInChildren<ImpactEffectManager>();
+            Add<PreCacheManager>(preCache, p => p.objects = impacts == null ? new GameObject[0] : new[]
+            {
+                PlayerPrefab.GetComponent<IMController>().casingPrefab, impacts.defaultImpactEffect.combinedParticleEmittersPrefab.gameObject,
+                impacts.impactEffects[0].impactEffect.combinedParticleEmittersPrefab.gameObject,
+            });
 
             ManagersPrefab = Managers(true, preCache);
             LevelManagersPrefab = Managers(false, preCache);

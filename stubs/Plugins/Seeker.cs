@@ -5,7 +5,7 @@
 // highest solid under the point within the agent's height), as a path-finding graph's nodes do. The
 // path is straight where no solid collider stands in the way of the agent's body, else it goes around
 // the solid bounds (the shortest way over their corners). Characters (objects with a
-// CharacterController), rigidbodies and triggers are not solid.
+// CharacterController, and their parts below them), rigidbodies and triggers are not solid.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -46,11 +46,19 @@ public class Seeker : MonoBehaviour
         m_Solids = new List<Bounds>();
         foreach (Collider c in FindObjectsOfType(typeof(Collider)))
         {
-            if (!c.enabled || c.isTrigger || c.attachedRigidbody || c.transform.root.GetComponent<CharacterController>()) continue;
+            if (!c.enabled || c.isTrigger || c.attachedRigidbody || InCharacter(c.transform)) continue;
             Bounds b = c.bounds;
             m_Statics.Add(b);
             if (b.max.y > feet + step && b.min.y < feet + h) m_Solids.Add(new Bounds(b.center, b.size + new Vector3(2f * r, 0f, 2f * r)));
         }
+    }
+
+    /// <summary>True if the transform or one of its parents is a character (has a CharacterController).</summary>
+    static bool InCharacter(Transform t)
+    {
+        for (; t; t = t.parent)
+            if (t.GetComponent<CharacterController>()) return true;
+        return false;
     }
 
     /// <summary>The point moved onto the ground below it, for the agent's pivot.</summary>

@@ -120,10 +120,6 @@ namespace UnityEngine
             float t = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
     }
 
     public sealed class AnimationState : TrackedReference
@@ -315,7 +311,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] { get { return name == null ? null : m_States.FirstOrDefault(s => s.name == name); } }
         public IEnumerator GetEnumerator() { return m_States.ToList().GetEnumerator(); }
-        public int GetClipCount() { return m_States.Count; }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -462,15 +457,7 @@ namespace UnityEngine
         public void Rewind() { foreach (AnimationState s in m_States) s.Rewind(); }
         public void Rewind(string name) { AnimationState s = this[name]; if (s is object) s.Rewind(); }
         /// <summary>No bones are posed by the stand-in: nothing to sample.</summary>
-        public void Sample() { }
         /// <summary>Puts the playing states of a layer at the normalized time of the heaviest one.</summary>
-        public void SyncLayer(int layer)
-        {
-            var playing = m_States.Where(s => s.m_Enabled && s.layer == layer).ToList();
-            if (playing.Count < 2) return;
-            float nt = playing.OrderByDescending(s => s.m_Weight).First().normalizedTime;
-            foreach (AnimationState s in playing) { s.m_Time = nt * s.m_Length; }
-        }
 
         internal override void EngineEnable()
         {

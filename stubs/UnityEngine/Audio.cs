@@ -8,7 +8,6 @@ using System.Globalization;
 namespace UnityEngine
 {
     public enum AudioVelocityUpdateMode { Auto = 0, Fixed = 1, Dynamic = 2 }
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
 
     public sealed class AudioClip : Object
     {
@@ -16,7 +15,6 @@ namespace UnityEngine
         public AudioClip(string name, float length) { this.name = name; this.length = length; }
         /// <summary>Seconds (blank placeholder clips have only a name and a length).</summary>
         public float length { get; set; }
-        public bool isReadyToPlay { get { return true; } }
     }
 
     public sealed class AudioListener : Behaviour
@@ -48,15 +46,11 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public float rolloffFactor { get; set; } = 1f;
-        public AudioRolloffMode rolloffMode { get; set; }
-        public float panLevel { get; set; } = 1f;
         public float spread { get; set; }
-        public float dopplerLevel { get; set; } = 1f;
         public int priority { get; set; } = 128;
         public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
         public bool ignoreListenerVolume { get; set; }
         public bool ignoreListenerPause { get; set; }
-        public bool bypassEffects { get; set; }
 
         // runtime state (reset by CopyFrom; the readonly list is never copied)
         bool m_Playing, m_Paused, m_DestroyWhenDone;

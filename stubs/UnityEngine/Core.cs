@@ -16,7 +16,6 @@ namespace UnityEngine
         static int s_FrameCount;
         public static float time { get { return (float)s_Time; } }
         public static float deltaTime { get { return Host.FrameTime * s_TimeScale; } }
-        public static float fixedDeltaTime { get { return Host.FrameTime; } }
         public static float realtimeSinceStartup { get { return (float)s_Realtime; } }
         public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = Mathf.Max(0f, value); } }
         public static int frameCount { get { return s_FrameCount; } }
@@ -104,7 +103,6 @@ namespace UnityEngine
         public static void SetKey(string key, bool down) { if (down) s_Held.Add(key); else s_Held.Remove(key); }
         public static void MoveMouse(float dx, float dy) { s_MouseX += dx; s_MouseY += dy; s_MousePosition += new Vector3(dx, dy, 0); }
         public static void Scroll(float delta) { s_Wheel += delta; }
-        public static void SetMousePosition(float x, float y) { s_MousePosition = new Vector3(x, y, 0); }
         internal static void Reset()
         {
             s_Held.Clear(); s_Prev.Clear(); s_Down.Clear(); s_Up.Clear(); s_Now.Clear();
@@ -129,11 +127,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return GetKey(KeyName(key)); }
         public static bool GetKeyDown(KeyCode key) { return GetKeyDown(KeyName(key)); }
         public static bool GetKeyUp(KeyCode key) { return GetKeyUp(KeyName(key)); }
-        public static bool GetMouseButton(int button) { return GetKey("mouse " + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown("mouse " + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp("mouse " + button); }
         public static Vector3 mousePosition { get { return s_MousePosition; } }
-        public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 
         static Axis Find(string name)
         {
@@ -153,7 +149,6 @@ namespace UnityEngine
                 return (a.pos == "x" ? s_FrameMouseX : a.pos == "y" ? s_FrameMouseY : s_FrameWheel) * a.sensitivity;
             return ((Any(a, GetKey, true) ? 1f : 0f) - (Any(a, GetKey, false) ? 1f : 0f)) * a.sensitivity;
         }
-        public static float GetAxisRaw(string axisName) { return Mathf.Sign(GetAxis(axisName)) * (GetAxis(axisName) == 0 ? 0 : 1); }
         public static bool GetButton(string buttonName) { Axis a = Find(buttonName); return Any(a, GetKey, true) || Any(a, GetKey, false); }
         public static bool GetButtonDown(string buttonName) { Axis a = Find(buttonName); return Any(a, GetKeyDown, true) || Any(a, GetKeyDown, false); }
         public static bool GetButtonUp(string buttonName) { Axis a = Find(buttonName); return Any(a, GetKeyUp, true) || Any(a, GetKeyUp, false); }
@@ -193,7 +188,6 @@ namespace UnityEngine
         }
         public static bool Known(string tag) { Load(); return s_Tags.Contains(tag); }
         public static int Layer(string name) { Load(); return s_Layers.TryGetValue(name, out int i) ? i : -1; }
-        public static string LayerName(int layer) { Load(); return s_Layers.FirstOrDefault(p => p.Value == layer).Key ?? ""; }
     }
 
     public struct LayerMask
@@ -201,7 +195,6 @@ namespace UnityEngine
         int m_Mask;
         public int value { get { return m_Mask; } set { m_Mask = value; } }
         public static int NameToLayer(string layerName) { return Tags.Layer(layerName); }
-        public static string LayerToName(int layer) { return Tags.LayerName(layer); }
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
     }
@@ -257,7 +250,6 @@ namespace UnityEngine
         public static void LoadLevel(string name) { Host.RequestLoad(name, false); }
         public static void LoadLevelAdditive(string name) { Host.RequestLoad(name, true); }
         public static string loadedLevelName { get { return Host.s_LoadedLevelName; } }
-        public static int loadedLevel { get { return Host.s_LoadedLevel; } }
         public static bool isLoadingLevel { get { return Host.IsLoading; } }
         public static void ExternalCall(string functionName, params object[] args)
         {
@@ -269,7 +261,6 @@ namespace UnityEngine
         public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/'); } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isWebPlayer { get { return s_Platform == RuntimePlatform.WindowsWebPlayer || s_Platform == RuntimePlatform.OSXWebPlayer; } }
         public static RuntimePlatform platform { get { return s_Platform; } }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static void Quit() { Debug.Write("Application.Quit"); }
@@ -305,19 +296,15 @@ namespace UnityEngine
         static void Set(string key, string value) { Values[key] = value; Save(); }
         public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int r) ? r : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float r) ? r : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
     public static class Debug
     {
         internal static void Write(string line) { Host.Out.WriteLine("[" + Time.time.ToString("0.00", CultureInfo.InvariantCulture).PadLeft(7) + "] " + line); }
         public static void Log(object message) { Write(Convert.ToString(message, CultureInfo.InvariantCulture)); }
-        public static void LogWarning(object message) { Write("WARNING: " + message); }
         public static void LogError(object message) { Host.LogError(Convert.ToString(message, CultureInfo.InvariantCulture)); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }

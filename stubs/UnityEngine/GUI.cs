@@ -220,7 +220,6 @@ namespace UnityEngine
         public static GUILayoutOption Width(float width) { return new GUILayoutOption("width", width); }
         public static GUILayoutOption Height(float height) { return new GUILayoutOption("height", height); }
         public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandWidth", expand ? 1 : 0); }
-        public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandHeight", expand ? 1 : 0); }
     }
 
     public static class GUIUtility
@@ -231,18 +230,12 @@ namespace UnityEngine
                         * Matrix4x4.TRS(new Vector3(-pivotPoint.x, -pivotPoint.y, 0), Quaternion.identity, Vector3.one);
             GUI.matrix = m * GUI.matrix;
         }
-        public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
-        {
-            Matrix4x4 m = Matrix4x4.TRS(new Vector3(pivotPoint.x, pivotPoint.y, 0), Quaternion.Euler(0, 0, angle), Vector3.one)
-                        * Matrix4x4.TRS(new Vector3(-pivotPoint.x, -pivotPoint.y, 0), Quaternion.identity, Vector3.one);
-            GUI.matrix = m * GUI.matrix;
-        }
     }
 
     /// <summary>Low-level drawing: nothing is drawn, the calls are accepted.</summary>
     public static class GL
     {
-        public const int TRIANGLES = 4, QUADS = 7, LINES = 1;
+        public const int QUADS = 7, LINES = 1;
         public static void Begin(int mode) { }
         public static void End() { }
         public static void LoadOrtho() { }

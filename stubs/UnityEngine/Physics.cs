@@ -1,7 +1,8 @@
 // Part of the plain stand-in of the Unity engine (stubs/UnityEngine): plain physics. Colliders with
 // world bounds and simple shapes (boxes as world AABBs, spheres, vertical capsules), rigidbodies that
-// integrate forces and gravity and are pushed out of solids, the character controller, raycasts and
-// overlap queries, trigger and collision messages (DESIGN.md, "Physics, plain").
+// integrate forces and gravity and are pushed out of solids, character joints that break under the
+// weight of their body when their break force is below it (OnJointBreak), the character controller,
+// raycasts and overlap queries, trigger and collision messages (DESIGN.md, "Physics, plain").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -124,7 +125,6 @@ namespace UnityEngine
         // per-run state (reset in clones)
         internal bool m_IsGrounded;
         internal Vector3 m_Velocity;
-        internal CollisionFlags m_Flags;
         internal float m_VerticalSpeed;
 
         public Vector3 center { get { return m_Center; } set { m_Center = value; } }
@@ -135,7 +135,6 @@ namespace UnityEngine
         public bool detectCollisions { get { return m_DetectCollisions; } set { m_DetectCollisions = value; } }
         public bool isGrounded { get { return m_IsGrounded; } }
         public Vector3 velocity { get { return m_Velocity; } }
-        public CollisionFlags collisionFlags { get { return m_Flags; } }
 
         /// <summary>World center, radius and half of the total height (at least the radius).</summary>
         void Dims(out Vector3 c, out float r, out float hh)
@@ -153,7 +152,7 @@ namespace UnityEngine
         internal override void CopyFrom(Component source, Func<object, object> remap)
         {
             base.CopyFrom(source, remap);
-            m_IsGrounded = false; m_Velocity = Vector3.zero; m_Flags = CollisionFlags.None; m_VerticalSpeed = 0f;
+            m_IsGrounded = false; m_Velocity = Vector3.zero; m_VerticalSpeed = 0f;
         }
 
         bool Blocks(Collider o)
@@ -205,7 +204,7 @@ namespace UnityEngine
                 hits.Add(new ControllerColliderHit
                 {
                     m_Controller = this, m_Collider = o, m_Point = point, m_Normal = normal,
-                    m_MoveDirection = dir, m_MoveLength = (c - start).magnitude
+                    m_MoveDirection = dir
                 });
             }
 
@@ -276,7 +275,6 @@ namespace UnityEngine
 
             Vector3 moved = c - start;
             transform.position = transform.position + moved;
-            m_Flags = flags;
             m_IsGrounded = (flags & CollisionFlags.Below) != 0;
             float dt = Time.deltaTime;
             m_Velocity = dt > 0f ? moved / dt : Vector3.zero;
@@ -288,18 +286,14 @@ namespace UnityEngine
 
     public sealed class Rigidbody : Component
     {
-        internal Vector3 m_Velocity, m_AngularVelocity, m_CenterOfMass;
-        internal float m_Mass = 1f, m_Drag, m_AngularDrag = 0.05f;
+        internal Vector3 m_Velocity, m_CenterOfMass;
+        internal float m_Mass = 1f, m_Drag;
         internal bool m_DetectCollisions = true, m_FreezeRotation, m_IsKinematic, m_UseGravity = true;
-        // per-run state (reset in clones): acceleration gathered for the next step, sleeping
+        // per-run state (reset in clones): acceleration gathered for the next step
         internal Vector3 m_Accel;
-        internal bool m_Sleeping;
 
-        public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; m_Sleeping = false; } }
-        public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
-        public float mass { get { return m_Mass; } set { m_Mass = value; } }
+        public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public float drag { get { return m_Drag; } set { m_Drag = value; } }
-        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
         public Vector3 centerOfMass { get { return m_CenterOfMass; } set { m_CenterOfMass = value; } }
         public bool detectCollisions { get { return m_DetectCollisions; } set { m_DetectCollisions = value; } }
         public bool freezeRotation { get { return m_FreezeRotation; } set { m_FreezeRotation = value; } }
@@ -312,7 +306,6 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (m_IsKinematic) return;
-            m_Sleeping = false;
             switch (mode)
             {
                 case ForceMode.Force: m_Accel += force * InvMass; break;
@@ -338,11 +331,7 @@ namespace UnityEngine
             AddForce(d * (explosionForce * scale), ForceMode.Force);
         }
 
-        public void MovePosition(Vector3 position) { transform.position = position; }
         public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-        public void Sleep() { m_Sleeping = true; m_Velocity = Vector3.zero; m_AngularVelocity = Vector3.zero; m_Accel = Vector3.zero; }
-        public void WakeUp() { m_Sleeping = false; }
-        public bool IsSleeping() { return m_Sleeping; }
 
         internal override void CopyFrom(Component source, Func<object, object> remap)
         {
@@ -375,15 +364,18 @@ namespace UnityEngine
         internal void Step(float dt, Vector3 start, List<Collider> all, List<Physics.Pair> contacts, HashSet<(int, int)> keys)
         {
             if (m_IsKinematic) { m_Accel = Vector3.zero; return; }
+            // A joint breaks when its break force is below the weight its body bears: OnJointBreak, then it is removed.
+            foreach (CharacterJoint j in GetComponents<CharacterJoint>())
+                if (j.m_BreakForce < m_Mass * Physics.gravity.magnitude)
+                {
+                    Host.SendPhysics(m_GameObject, "OnJointBreak", j.m_BreakForce);
+                    Destroy(j);
+                }
             transform.position = start;   // a moving body is not carried along by a parent body's move
-            if (!m_Sleeping)
-            {
-                Vector3 acc = m_Accel + (m_UseGravity ? Physics.gravity : Vector3.zero);
-                m_Velocity = (m_Velocity + acc * dt) * Mathf.Clamp01(1f - m_Drag * dt);
-                m_AngularVelocity *= Mathf.Clamp01(1f - m_AngularDrag * dt);
-            }
+            Vector3 acc = m_Accel + (m_UseGravity ? Physics.gravity : Vector3.zero);
+            m_Velocity = (m_Velocity + acc * dt) * Mathf.Clamp01(1f - m_Drag * dt);
             m_Accel = Vector3.zero;
-            Vector3 move = m_Sleeping ? Vector3.zero : m_Velocity * dt;
+            Vector3 move = m_Velocity * dt;
             Collider own = m_DetectCollisions ? OwnCollider(true) : null;
             if (own == null) { transform.position = transform.position + move; return; }
 
@@ -415,12 +407,7 @@ namespace UnityEngine
                     (int, int) key = Physics.Key(own, o);
                     if (keys.Add(key))
                     {
-                        Rigidbody orb = o.attachedRigidbody;
-                        contacts.Add(new Physics.Pair
-                        {
-                            a = own, b = o, key = key, point = (lo + hi) * 0.5f, normal = normal,
-                            relVel = m_Velocity - (orb != null ? orb.m_Velocity : Vector3.zero)
-                        });
+                        contacts.Add(new Physics.Pair { a = own, b = o, key = key, point = (lo + hi) * 0.5f, normal = normal });
                     }
                     if (ov[axis] <= 0f) continue;
                     transform.position = transform.position + normal * ov[axis];
@@ -456,11 +443,8 @@ namespace UnityEngine
     public struct ContactPoint
     {
         internal Vector3 m_Point, m_Normal;
-        internal Collider m_ThisCollider, m_OtherCollider;
         public Vector3 point { get { return m_Point; } }
         public Vector3 normal { get { return m_Normal; } }
-        public Collider thisCollider { get { return m_ThisCollider; } }
-        public Collider otherCollider { get { return m_OtherCollider; } }
     }
 
     /// <summary>A contact as one side sees it: the other side's collider, object and body.</summary>
@@ -468,13 +452,11 @@ namespace UnityEngine
     {
         internal ContactPoint[] m_Contacts = new ContactPoint[0];
         internal Collider m_Collider;
-        internal Vector3 m_RelativeVelocity;
         public ContactPoint[] contacts { get { return m_Contacts; } }
         public Collider collider { get { return m_Collider; } }
         public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
     }
 
     public sealed class ControllerColliderHit
@@ -482,7 +464,6 @@ namespace UnityEngine
         internal CharacterController m_Controller;
         internal Collider m_Collider;
         internal Vector3 m_Point, m_Normal, m_MoveDirection;
-        internal float m_MoveLength;
         public CharacterController controller { get { return m_Controller; } }
         public Collider collider { get { return m_Collider; } }
         public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
@@ -491,14 +472,12 @@ namespace UnityEngine
         public Vector3 point { get { return m_Point; } }
         public Vector3 normal { get { return m_Normal; } }
         public Vector3 moveDirection { get { return m_MoveDirection; } }
-        public float moveLength { get { return m_MoveLength; } }
     }
 
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
 
         static readonly Vector3 s_DefaultGravity = new Vector3(0f, -9.81f, 0f);
         static Vector3 s_Gravity = s_DefaultGravity;
@@ -510,7 +489,7 @@ namespace UnityEngine
         {
             public Collider a, b;
             public (int, int) key;
-            public Vector3 point, normal, relVel;
+            public Vector3 point, normal;
         }
 
         public static Vector3 gravity { get { return s_Gravity; } set { s_Gravity = value; } }
@@ -800,12 +779,11 @@ namespace UnityEngine
             if (go != null && !go.m_Destroyed) Host.SendPhysics(go, message, value);
         }
 
-        static Collision Seen(Collider self, Collider other, Pair p, bool enter, bool fromA)
+        static Collision Seen(Collider other, Pair p, bool enter, bool fromA)
         {
             var col = new Collision { m_Collider = other };
             if (!enter) return col;
-            col.m_RelativeVelocity = fromA ? p.relVel : Vector3.zero - p.relVel;
-            col.m_Contacts = new[] { new ContactPoint { m_Point = p.point, m_Normal = fromA ? p.normal : Vector3.zero - p.normal, m_ThisCollider = self, m_OtherCollider = other } };
+            col.m_Contacts = new[] { new ContactPoint { m_Point = p.point, m_Normal = fromA ? p.normal : Vector3.zero - p.normal } };
             return col;
         }
 
@@ -827,13 +805,13 @@ namespace UnityEngine
             s_Contacts = contacts;
             foreach (Pair p in before.Where(p => !contactKeys.Contains(p.key)))
             {
-                Send(p.a, "OnCollisionExit", Seen(p.a, p.b, p, false, true));
-                Send(p.b, "OnCollisionExit", Seen(p.b, p.a, p, false, false));
+                Send(p.a, "OnCollisionExit", Seen(p.b, p, false, true));
+                Send(p.b, "OnCollisionExit", Seen(p.a, p, false, false));
             }
             foreach (Pair p in contacts.Where(p => !beforeKeys.Contains(p.key)))
             {
-                Send(p.a, "OnCollisionEnter", Seen(p.a, p.b, p, true, true));
-                Send(p.b, "OnCollisionEnter", Seen(p.b, p.a, p, true, false));
+                Send(p.a, "OnCollisionEnter", Seen(p.b, p, true, true));
+                Send(p.b, "OnCollisionEnter", Seen(p.a, p, true, false));
             }
 
             // (2) triggers: a trigger's bounds meeting another collider's, one side moving (rigidbody or controller)

@@ -10,12 +10,11 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float farClipPlane = 1000f;
         public int cullingMask = -1;
         public float depth;
         public Color backgroundColor = Color.black;
         public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         /// <summary>The enabled camera tagged MainCamera.</summary>
         public static Camera main
@@ -31,12 +30,6 @@ namespace UnityEngine
             float z = Mathf.Abs(local.z) < 1e-6f ? 1e-6f : local.z;
             return new Vector3(Screen.width * 0.5f + local.x * f / z, Screen.height * 0.5f + local.y * f / z, local.z);
         }
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            float f = Screen.height * 0.5f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            Vector3 dir = new Vector3(position.x - Screen.width * 0.5f, position.y - Screen.height * 0.5f, f);
-            return new Ray(transform.position, transform.rotation * dir);
-        }
     }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2 }
@@ -44,9 +37,7 @@ namespace UnityEngine
     {
         public Color color { get; set; } = Color.white;
         public int cullingMask { get; set; } = -1;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightType type { get; set; } = LightType.Point;
     }
 
@@ -56,8 +47,6 @@ namespace UnityEngine
         Material[] m_Materials = new Material[0];
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public int lightmapIndex { get; set; } = -1;
-        public bool castShadows { get; set; } = true;
-        public bool receiveShadows { get; set; } = true;
         public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = value ?? new Material[0]; } }
         public Material sharedMaterial
         {
@@ -95,8 +84,6 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; name = source.name + " (Instance)"; foreach (var p in source.m_Props) m_Props[p.Key] = p.Value; }
         T Get<T>(string k, T d) { return m_Props.TryGetValue(k, out object v) ? (T)v : d; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return Get<Texture>("_MainTex", null); } set { m_Props["_MainTex"] = value; } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public void SetColor(string propertyName, Color value) { m_Props[propertyName] = value; }
         public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
         public void SetFloat(string propertyName, float value) { m_Props[propertyName] = value; }
@@ -110,7 +97,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
-        public int maximumLOD { get; set; } = int.MaxValue;
         public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
@@ -143,7 +129,6 @@ namespace UnityEngine
         }
         public int[] triangles { get { return m_SubMeshes.SelectMany(t => t).ToArray(); } set { m_SubMeshes.Clear(); m_SubMeshes.Add(value ?? new int[0]); } }
         public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
-        public void SetTriangles(int[] triangles, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); m_SubMeshes[submesh] = triangles ?? new int[0]; }
         public Bounds bounds { get; private set; }
         public void RecalculateBounds()
         {
@@ -181,24 +166,19 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A particle emitter: emitted particles are counted and live for their energy.</summary>
+    /// <summary>A particle emitter: emitted particles are counted.</summary>
     public class ParticleEmitter : Component
     {
-        readonly List<float> m_Deaths = new List<float>();
         public bool enabled { get; set; } = true;
         public bool emit { get; set; } = true;
-        public float minSize = 0.1f, maxSize = 0.1f;
-        public float minEnergy = 1f, maxEnergy = 1f;
+        public float maxSize = 0.1f;
         public float minEmission = 10f, maxEmission = 10f;
         public int emitted { get; private set; }
-        public int particleCount { get { m_Deaths.RemoveAll(d => d <= Time.time); return m_Deaths.Count; } }
         public void Emit() { Emit(Mathf.RoundToInt(Random.Range(minEmission, maxEmission))); }
         public void Emit(int count)
         {
             emitted += count;
-            for (int i = 0; i < count; i++) m_Deaths.Add(Time.time + Random.Range(minEnergy, maxEnergy));
         }
-        public void ClearParticles() { m_Deaths.Clear(); }
     }
 
     public sealed class LightmapData

@@ -180,7 +180,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void D2_SaraDucksTheMusicAndTheHeartbeatFadesIn()
+        public void D2_SaraDucksTheMusicAndTheHeartbeatFadesInFromDeathToTheRestart()
         {
             OpenHub();
             AudioSource music = MusicManager.instance.GetComponentsInChildren<AudioSource>().Single(s => s.clip.name == "music_idle");
@@ -195,13 +195,13 @@ namespace Game.Tests
 
             AudioSource heart = AudioManager.instance.GetComponentsInChildren<AudioSource>().Single(s => s.clip.name == "heartbeat");
             Assert.Equal(0f, heart.volume);
-            AudioManager.instance.FadeInHeartbeat();
+            Assert.Equal(Vector3.Distance(Camera.main.transform.position, new Vector3(0, 1, 20)), AudioManager.instance.DistanceToAudioListener(new Vector3(0, 1, 20)));
+            GameManager.instance.PlayerDied();
             Wait(1.1f);
             Assert.Equal(1f, heart.volume);
-            AudioManager.instance.FadeOutHeartbeat();
+            RunUntil(() => GameManager.instance.CurrentState == GameManager.State.Start, 6, "the level to start again");
             Wait(1.1f);
             Assert.Equal(0f, heart.volume);
-            Assert.Equal(Vector3.Distance(Camera.main.transform.position, new Vector3(0, 1, 20)), AudioManager.instance.DistanceToAudioListener(new Vector3(0, 1, 20)));
         }
 
         [Fact]
@@ -251,13 +251,14 @@ namespace Game.Tests
                 Assert.NotEqual(steps[i - 1].Substring(0, 9), steps[i].Substring(0, 9));
             Assert.Equal(steps.Length, Heard("fs_walk_").Count(c => c.Contains("_short")));
 
-            Player.animation["upright_hip_sprint"].weight = 1f;
+            Input.SetKey("left shift", true);
             AudioSource.Log.Clear();
             Wait(1f);
-            Assert.NotEmpty(Heard("fs_sprint_l"));
+            Assert.NotEmpty(Heard("fs_sprint_l").Concat(Heard("fs_sprint_r")));
             Assert.NotEmpty(Heard("fs_sprint_clothes"));
             Assert.Empty(Heard("fs_walk_"));
             Input.SetKey("w", false);
+            Input.SetKey("left shift", false);
             Wait(1f);
             Player.transform.position += Vector3.up;
             RunUntil(() => Heard("fs_land_sprint").Any(), 2, "the landing");
@@ -266,10 +267,9 @@ namespace Game.Tests
             GameObject bot = (GameObject)UnityEngine.Object.Instantiate(Play.Scenes.GunBotPrefab, new Vector3(6, 0, 40), Quaternion.identity);
             Wait(0.5f);
             AudioSource.Log.Clear();
-            for (int i = 0; i < 60; i++) { bot.transform.position += new Vector3(0, 0, -0.05f); Host.Step(); }
+            for (int i = 0; i < 60; i++) { bot.transform.position += new Vector3(0, 0, -0.03f); Host.Step(); }
             Assert.InRange(Heard("bot_step_walk").Length, 2, 4);
-            bot.animation["run_forward_b"].weight = 1f;
-            for (int i = 0; i < 60; i++) { bot.transform.position += new Vector3(0, 0, 0.05f); Host.Step(); }
+            for (int i = 0; i < 60; i++) { bot.transform.position += new Vector3(0, 0, 0.06f); Host.Step(); }
             Assert.InRange(Heard("bot_step_run").Length, 2, 4);
         }
 
@@ -371,12 +371,12 @@ namespace Game.Tests
             barry.PlayAfterDeath();
             RunUntil(() => !barry.Talking, 5, "the first line");
             Assert.Equal(new[] { "barry_after_death" }, Heard("barry_").Select(c => c.Substring(0, 17)));
-            barry.PlayComment(SgtBarryManager.Comment.Killspree);
+            barry.PlayComment(SgtBarryManager.Comment.GoodAccuracy);
             Host.Step();
             Assert.False(barry.Talking);
             barry.PlayMood();
             RunUntil(() => !barry.Talking, 5, "the mood");
-            barry.PlayComment(SgtBarryManager.Comment.Killspree);
+            barry.PlayComment(SgtBarryManager.Comment.GoodAccuracy);
             RunUntil(() => !barry.Talking, 5, "the comment");
             Assert.Equal(new[] { "barry_after_death", "barry_mood", "barry_comment" }, Heard("barry_").Select(c => c.TrimEnd('_', '1', '2', '3', '4', '5')));
         }

@@ -270,7 +270,7 @@ namespace Game.Tests
 
             Host.LoadLevel("OldSchool");
             Wait(0.1f);
-            Near(new Vector3(0, 0, 3), Player.transform.position, 0.2f);
+            Near(new Vector3(0, 1, 3), Player.transform.position, 0.2f);
         }
 
         [Fact]

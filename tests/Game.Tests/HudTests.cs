@@ -30,7 +30,7 @@ namespace Game.Tests
             Assert.Equal(2, Items(Ticks(p.GetBulletsLeft())).Length);
             Assert.Single(Items("hud_crosshair"));
             Assert.True(OnScreen("Press TAB for Menu"));
-            Assert.True(OnScreen("15") && OnScreen("29") && OnScreen("43"));
+            Assert.True(OnScreen("15") && !OnScreen("29") && !OnScreen("43"));   // only the first of the chain
 
             Hold("mouse 0", 0.2f);
             Assert.InRange(p.GetBulletsLeft(), 28, 31);
@@ -49,7 +49,7 @@ namespace Game.Tests
             Assert.InRange(float.Parse(first), 9f, 12f);
             p.transform.position = new Vector3(0, p.transform.position.y, 14);
             Hold("w", 1.5f);
-            Assert.Equal(2, Items("hud_waypoint").Length);   // the first one is reached
+            Assert.Equal(new[] { "Waypoint z30" }, WaypointManager.instance.waypoints.Select(w => w.name));   // the first one is reached, the next shows
 
             p.transform.position = new Vector3(0, 1, 42);
             RunUntil(() => OnScreen("Loading..."), 1, "the loading notice as the next level streams in");

@@ -124,6 +124,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AKillSpreeOfHeadshotsIsCommentedRightAfterTheHeadshotComment()
+        {
+            StartGame();
+            Transform level = OpenMission("Waves");
+            foreach (Mission m in level.GetComponents<Mission>()) { m.killSpreeCount = 2; m.killSpreeTimeWindow = 60f; }
+            Walk(level, new Vector3(0, 0, 5));
+            RunUntil(() => LiveBots().Length == 1, 6, "the first wave");
+            KillAll(true);
+            SgtBarryManager.instance.minTimeBetweenComments = 60f;
+            RunUntil(() => LiveBots().Length == 2, 15, "the second wave");
+            int comments = AudioSource.Log.Count(l => l.Contains("barry_comment"));
+            Assert.NotEqual(0, comments);
+            KillAll(true);
+            RunUntil(() => AudioSource.Log.Count(l => l.Contains("barry_comment")) > comments, 4, "the kill spree comment");
+        }
+
+        [Fact]
         public void C6_WaypointsAreVisitedTheWavesUnlockAndKilledBotsRespawn()
         {
             StartGame();
