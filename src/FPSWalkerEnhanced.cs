@@ -284,6 +284,72 @@ public class FPSWalkerEnhanced : MonoBehaviour {
     }
   }
 
+  /// <summary>
+  /// The movement step, in the physics step. On the ground the axes steer in the player's own
+  /// frame; a slope past slideLimit, or a "Slide" collider where the controller touched, slides the
+  /// player instead. In the air only airControl steers and gravity pulls.
+  /// </summary>
+  void FixedUpdate() {
+    Vector3 input = new Vector3 (Input.GetAxis ("Horizontal"), 0, Input.GetAxis ("Vertical"));
+    // A diagonal is no faster than a straight move.
+    if (limitDiagonalSpeed && input.sqrMagnitude > 1) {
+      input.Normalize ();
+    }
+
+    if (grounded) {
+      if (falling) {
+        falling = false;
+        float fallDistance = fallStartLevel - myTransform.position.y;
+        if (fallDistance > fallingDamageThreshold) {
+          FallingDamageAlert (fallDistance);
+        }
+      }
+
+      bool sliding = false;
+      if (Physics.Raycast (myTransform.position, -Vector3.up, out hit, rayDistance)) {
+        sliding = slideWhenOverSlopeLimit && Vector3.Angle (hit.normal, Vector3.up) > slideLimit;
+      }
+      RaycastHit touched;
+      if (!sliding && slideOnTaggedObjects
+          && Physics.Raycast (contactPoint + Vector3.up * 0.1f, -Vector3.up, out touched, 0.2f)
+          && touched.collider.tag == "Slide") {
+        hit = touched;
+        sliding = true;
+      }
+
+      playerControl = !sliding;
+      if (sliding) {
+        // Straight down the slope: down with the part along the ground's normal taken out.
+        Vector3 downhill = -Vector3.up - hit.normal * Vector3.Dot (-Vector3.up, hit.normal);
+        moveDirection = downhill.normalized * slideSpeed;
+      } else {
+        moveDirection = myTransform.TransformDirection (input * GetMovementSpeed ());
+      }
+
+      // Jump only after antiBunnyHopFactor steps on the ground without it.
+      if (!Input.GetButton ("Jump")) {
+        jumpTimer++;
+      } else if (jumpTimer >= antiBunnyHopFactor) {
+        moveDirection.y = jumpSpeed;
+        jumpTimer = 0;
+      }
+    } else {
+      if (!falling) {
+        falling = true;
+        fallStartLevel = myTransform.position.y;
+      }
+
+      if (airControl && playerControl) {
+        Vector3 steer = myTransform.TransformDirection (input * GetMovementSpeed ());
+        moveDirection.x = steer.x;
+        moveDirection.z = steer.z;
+      }
+    }
+
+    moveDirection.y -= gravity * Time.deltaTime;
+    grounded = (controller.Move (moveDirection * Time.deltaTime) & CollisionFlags.Below) != 0;
+  }
+
   private bool CanSprint() {
     // Fresh players may sprint until the cap. Exhausted players may sprint only below the recovery
     // threshold.

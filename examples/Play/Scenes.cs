@@ -55,24 +55,12 @@ namespace Play
         static void BuildPrefabs()
         {
             BuildPlayer(ref PlayerPrefab);
-            if (PlayerPrefab == null)
-            {
-                PlayerPrefab = Prefab(Obj("Player"));
-                PlayerPrefab.tag = "Player";
-                Add<CharacterController>(PlayerPrefab, c => c.center = new Vector3(0, 1, 0));
-                Add<FPSWalkerEnhanced>(PlayerPrefab);
-                GameObject cam = Obj("Main Camera", PlayerPrefab.transform, new Vector3(0, 1.7f, 0));
-                cam.tag = "MainCamera";
-                Add<Camera>(cam);
-                Add<AudioListener>(cam);
-                Add<PostEffectFade>(cam, f => f.FadeShader = Shader.Find("Hidden/Fade"));
-            }
             BuildBots();
 
             // the effects the player's shots instantiate later, warmed up once as each level starts
             GameObject preCache = Prefab(Obj("PreCache"));
             ImpactEffectManager impacts = PlayerPrefab.GetComponentInChildren<ImpactEffectManager>();
-            Add<PreCacheManager>(preCache, p => p.objects = impacts == null ? new GameObject[0] : new[]
+            Add<PreCacheManager>(preCache, p => p.objects = new[]
             {
                 PlayerPrefab.GetComponent<IMController>().casingPrefab, impacts.defaultImpactEffect.combinedParticleEmittersPrefab.gameObject,
                 impacts.impactEffects[0].impactEffect.combinedParticleEmittersPrefab.gameObject,

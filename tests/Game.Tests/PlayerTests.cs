@@ -344,6 +344,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void B6_TheOlderPlayerWalksAtItsSpeedAndJumps()
+        {
+            StartGame();
+            Host.LoadLevel("OldSchool");
+            Wait(0.5f);
+            Transform player = GameObject.FindWithTag("Player").transform;
+            Hold("w", 2);
+            Near(new Vector3(0, 1, 8), player.position, 0.2f);   // walkSpeed 2.5 for 2 s
+
+            Press("space");
+            Wait(0.2f);
+            Assert.True(player.position.y > 1.5f, "jumped to " + player.position.y);
+            Wait(1);
+            Near(new Vector3(0, 1, 8), player.position, 0.2f);
+        }
+
+        [Fact]
         public void B6_ImcWalksWithTheMotorAndTogglesItsRagdoll()
         {
             StartGame();
