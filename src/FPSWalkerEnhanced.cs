@@ -253,7 +253,6 @@ public class FPSWalkerEnhanced : MonoBehaviour {
   void Update() {
     // Speed is chosen only after input and stamina have settled the sprinting flag for this frame.
     UpdateInput ();
-    UpdateHealth ();
     UpdateStamina ();
 
     // Set movement speed
@@ -271,6 +270,8 @@ public class FPSWalkerEnhanced : MonoBehaviour {
     } else {
       speed = walkSpeed;
     }
+    // After the choice, so a dead player's speed stays 0.
+    UpdateHealth ();
 
     if (stance == Stance.Crouched) {
       controller.height = crouchHeight;

@@ -341,6 +341,9 @@ namespace Game.Tests
             Host.Step();
             Assert.True(OnScreen("YUO R DEATH!1"));
             Assert.Equal(GameManager.State.Died, GameManager.instance.CurrentState);
+            Vector3 at = player.transform.position;
+            Hold("w", 0.5f);
+            Near(at, player.transform.position);
         }
 
         [Fact]
