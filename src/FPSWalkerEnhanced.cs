@@ -296,6 +296,7 @@ public class FPSWalkerEnhanced : MonoBehaviour {
     if (limitDiagonalSpeed && input.sqrMagnitude > 1) {
       input.Normalize ();
     }
+    Vector3 steer = myTransform.TransformDirection (input * GetMovementSpeed ());
 
     if (grounded) {
       if (falling) {
@@ -324,7 +325,7 @@ public class FPSWalkerEnhanced : MonoBehaviour {
         Vector3 downhill = -Vector3.up - hit.normal * Vector3.Dot (-Vector3.up, hit.normal);
         moveDirection = downhill.normalized * slideSpeed;
       } else {
-        moveDirection = myTransform.TransformDirection (input * GetMovementSpeed ());
+        moveDirection = steer;
       }
 
       // Jump only after antiBunnyHopFactor steps on the ground without it.
@@ -341,7 +342,6 @@ public class FPSWalkerEnhanced : MonoBehaviour {
       }
 
       if (airControl && playerControl) {
-        Vector3 steer = myTransform.TransformDirection (input * GetMovementSpeed ());
         moveDirection.x = steer.x;
         moveDirection.z = steer.z;
       }
