@@ -215,7 +215,7 @@ namespace UnityEngine
             fallback = fallback.sqrMagnitude > 1e-8f ? fallback.normalized : Vector3.right;
             for (int i = 0; i < n; i++)
             {
-                // sideways: walls push the capsule out, low obstacles are stepped onto
+                // sideways: walls push the capsule out; low obstacles, and any whose top is nearer than the push, are stepped onto
                 c.x += step.x; c.z += step.z;
                 for (int pass = 0; pass < 2; pass++)
                     foreach (var (o, s) in solids)
@@ -223,7 +223,7 @@ namespace UnityEngine
                         float feet = c.y - hh;
                         if (!Physics.HorizontalPush(s, c, feet + r, c.y + hh - r, r, fallback, out Vector3 push, out Vector3 point)) continue;
                         float top = s.box.max.y;
-                        if (top > feet && top <= feet + m_StepOffset + eps)
+                        if (top > feet && (top <= feet + m_StepOffset + eps || top - feet < push.magnitude))
                         {
                             c.y = top + hh;
                             flags |= CollisionFlags.Below;

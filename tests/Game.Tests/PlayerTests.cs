@@ -361,6 +361,12 @@ namespace Game.Tests
             Assert.True(player.position.y > 1.5f, "jumped to " + player.position.y);
             Wait(1);
             Near(new Vector3(0, 1, 8), player.position, 0.2f);
+
+            Press("c");
+            Wait(0.5f);
+            Press("c");   // standing up leaves the floor's overlap upwards
+            Wait(0.5f);
+            Near(new Vector3(0, 1, 8), player.position, 0.2f);
         }
 
         [Fact]
