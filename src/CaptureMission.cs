@@ -260,16 +260,6 @@ public class CaptureMission : Mission
 		}
 	}
 	
-	protected override void Update()
-	{
-		// Keeps calling StartMission while Starting, so the mission runs once the exit door is closed.
-		if(state == State.Starting)
-		{
-			StartMission();
-		}
-		base.Update();
-	}
-	
 	protected override void UpdateMission()
 	{	
 		if(missionState == MissionState.Capturing)

@@ -78,6 +78,10 @@ public abstract class Mission : MonoBehaviour {
 	
 	protected virtual void Update() {
 		
+		// Keeps calling StartMission while Starting, so a mission that waits for its exit door runs once it is closed.
+		if(state == State.Starting)
+			StartMission();
+		
 		if(state == State.Running)
 			UpdateMission();
 		

@@ -334,13 +334,6 @@ public class WaypointMission : Mission
 	
 	#region Component Overrides
 	
-	protected override void Update() {
-		// Keeps calling StartMission while Starting, so the mission runs once the exit door is closed.
-		if (state == State.Starting)
-			StartMission();
-		base.Update();
-	}
-	
 	protected override void UpdateMission() {
 
 		if (state == State.Running)
