@@ -456,8 +456,6 @@ namespace UnityEngine
         public bool IsPlaying(string name) { AnimationState s = this[name]; return s is object && s.m_Enabled; }
         public void Rewind() { foreach (AnimationState s in m_States) s.Rewind(); }
         public void Rewind(string name) { AnimationState s = this[name]; if (s is object) s.Rewind(); }
-        /// <summary>No bones are posed by the stand-in: nothing to sample.</summary>
-        /// <summary>Puts the playing states of a layer at the normalized time of the heaviest one.</summary>
 
         internal override void EngineEnable()
         {
