@@ -31,6 +31,16 @@ public class IMC : MonoBehaviour
 		animation.enabled = true;
 		leganim.enabled = true;
 		animation.animatePhysics = false;
+		
+		foreach(Collider c in ragdollparts)
+		{
+			if (c && c != collider)
+			{
+				c.gameObject.rigidbody.isKinematic = true;
+				c.gameObject.rigidbody.useGravity = false;
+				c.gameObject.rigidbody.detectCollisions = false;
+			}
+		}
 	}
   	void Start()
     {

@@ -383,6 +383,9 @@ namespace Game.Tests
             Press("1");
             Assert.False(hip.isKinematic);
             Assert.False(imc.animation.enabled);
+            Press("1");
+            Assert.True(hip.isKinematic && !hip.useGravity && !hip.detectCollisions);
+            Assert.True(imc.animation.enabled);
         }
     }
 }
