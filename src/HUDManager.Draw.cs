@@ -11,7 +11,9 @@ public partial class HUDManager {
 		systemColor = HUDColor;
 
 		// pain flash: static, then the HUD colour fades back from the secondary colour over a second
-		if (hitTime > 0f){
+		// once a frame, however many GUI events call OnGUI
+		if (hitTime > 0f && hitFrame != Time.frameCount){
+			hitFrame = Time.frameCount;
 			if (hitTime == 1f && hudStaticSound) hudStaticSound.Play();
 			hitTime = Mathf.Max(0f, hitTime - Time.deltaTime);
 		}

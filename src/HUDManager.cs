@@ -27,6 +27,7 @@ public partial class HUDManager : MonoBehaviour {
 	public HUDLevelInfo hudLevelInfo;
 	public HUDLoadingInfo hudLoadingInfo;
 	protected float hitTime;
+	private int hitFrame;
 	private IMController playerController;
 	private Color fadeColor;
 	private Vector2 zoomScale;
@@ -287,6 +288,7 @@ public partial class HUDManager : MonoBehaviour {
 		public float fadeDuration = 1.0f;
 		public TextAnchor textAnchor;
 		private float fadeTime;
+		private int fadeFrame;
 		public ControlAlignment textAlignment;
 
 		public void KickInfo(string s){
@@ -298,7 +300,11 @@ public partial class HUDManager : MonoBehaviour {
 
 		public override void OnDrawGUI(){
 			if (this.fadeTime > 0f) {
-				this.fadeTime = Mathf.Max (0f, this.fadeTime - Time.deltaTime);
+				// Once a frame, however often the passes and GUI events draw it.
+				if (this.fadeFrame != Time.frameCount) {
+					this.fadeFrame = Time.frameCount;
+					this.fadeTime = Mathf.Max (0f, this.fadeTime - Time.deltaTime);
+				}
 				TextAnchor saved = GUI.skin.label.alignment;
 				GUI.skin.label.alignment = this.textAnchor;
 				Color savedColor = GUI.color;
@@ -338,6 +344,7 @@ public partial class HUDManager : MonoBehaviour {
 		public float fadeDuration = 1.0f;
 		public TextAnchor textAnchor;
 		private float fadeTime;
+		private int fadeFrame;
 		public ControlAlignment textAlignment;
 
 		public void KickInfo(string s){
@@ -348,7 +355,11 @@ public partial class HUDManager : MonoBehaviour {
 		public override void OnDrawGUI(){
 			// Unlike the level info, nothing is drawn once the loading notice has faded out.
 			if (this.fadeTime > 0f) {
-				this.fadeTime = Mathf.Max (0f, this.fadeTime - Time.deltaTime);
+				// Once a frame, however often the passes and GUI events draw it.
+				if (this.fadeFrame != Time.frameCount) {
+					this.fadeFrame = Time.frameCount;
+					this.fadeTime = Mathf.Max (0f, this.fadeTime - Time.deltaTime);
+				}
 				TextAnchor saved = GUI.skin.label.alignment;
 				GUI.skin.label.alignment = this.textAnchor;
 				Color savedColor = GUI.color;
@@ -797,6 +808,7 @@ public partial class HUDManager : MonoBehaviour {
 		public ControlAlignment warnAlignment;
 
 		private float warningTime;
+		private int warningFrame;
 
 		public float warningStartTime = 1f;
 		public AudioEvent hudWarningSoundPrefab;
@@ -808,7 +820,11 @@ public partial class HUDManager : MonoBehaviour {
 
 		public override void OnDrawGUI(){
 			if (this.warningTime > 0f){
-				this.warningTime -= Time.deltaTime;
+				// Once a frame, however often the passes and GUI events draw it.
+				if (this.warningFrame != Time.frameCount) {
+					this.warningFrame = Time.frameCount;
+					this.warningTime -= Time.deltaTime;
+				}
 				if (this.warningOn != null && this.warningOff != null)
 				{
 					/* grabbing width and height from texture*/

@@ -31,6 +31,13 @@ namespace Game.Tests
             Assert.Single(Items("hud_crosshair"));
             Assert.True(OnScreen("Press TAB for Menu"));
             Assert.True(OnScreen("15") && !OnScreen("29") && !OnScreen("43"));   // only the first of the chain
+            HUDManager hud = p.GetComponent<HUDManager>();
+            hud.hudLevelInfo.bReflect = hud.hudLoadingInfo.bReflect = true;   // each drawn twice a frame
+            hud.SendMessage("OnLevelInfo", "News"); hud.SendMessage("OnLoading", "Loading news");
+            Wait(1.5f);   // held 1 s, then fading for 1 s
+            Assert.True(OnScreen("News") && OnScreen("Loading news"));
+            Wait(0.6f);
+            Assert.False(OnScreen("News") || OnScreen("Loading news"));
 
             Hold("mouse 0", 0.2f);
             Assert.InRange(p.GetBulletsLeft(), 28, 31);
