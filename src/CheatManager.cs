@@ -63,7 +63,7 @@ public class CheatManager : MonoBehaviour {
 
 		
 		if (cheatsEnabled) {
-			if (Input.GetKeyDown(KeyCode.F10)) {
+			if (Input.GetKeyDown(KeyCode.F10) && player) {
 				player.SendMessage("TakePain", 1000000);
 			}
 			
