@@ -388,9 +388,9 @@ public class FPSWalkerEnhanced : MonoBehaviour {
     if (Random.Range (0f, 1f) > 0.1f) {
       bulletWhizSound.transform.localPosition = Vector3.zero;
       if (Random.Range (-1f, 1f) > 0f) {
-        bulletWhizSound.transform.localPosition = transform.right;
+        bulletWhizSound.transform.localPosition = Vector3.right;
       } else {
-        bulletWhizSound.transform.localPosition = -transform.right;
+        bulletWhizSound.transform.localPosition = -Vector3.right;
       }
       bulletWhizSound.Play ();
     }
