@@ -366,9 +366,9 @@ public partial class IMController : MonoBehaviour
 		float perlinMod = 0.05f*Mathf.Max(animation["upright_aim"].weight,animation["crouched_aim"].weight);  
 		
 		if (bPerlinEnabled) {
-		 	// Yaw gets the y noise and pitch (vertical) gets the x noise, while the subtraction on
-		 	// the line above uses x for yaw. Keep this pairing as it stands when changing it.
-		 	mouseinput.x -= perlinBuffer.x;
+		 	// Yaw gets the y noise and pitch (vertical) gets the x noise; each takes back the
+		 	// noise it was given last frame.
+		 	mouseinput.x -= perlinBuffer.y;
 			vertical -= perlinBuffer.x;
 			
 			// The noise applied last frame is subtracted first and only then is new noise sampled.
