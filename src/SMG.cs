@@ -68,6 +68,8 @@ public class SMG : MonoBehaviour {
 		painAccuracy.contraction = 0.45f;
 		painAccuracy.maxOuterRing = 15.0f;
 		painAccuracy.perShot = 3.0f;
+		// a shot before the first Update's decay gets this cone, not a zero angle
+		accuracy = painAccuracy.baseInaccuracy;
 		
 		if(sndPrefab)
 		{
@@ -221,9 +223,9 @@ public class SMG : MonoBehaviour {
 		bulletsLeft--;
     }
 
-	// can only reload if we aren't currently reloading and we don't have a full clip
+	// can only reload if we aren't currently reloading, we don't have a full clip and a clip is left
 	bool CanReload() {
-		return (!reloading && bulletsLeft < bulletsPerClip);
+		return (!reloading && bulletsLeft < bulletsPerClip && clips > 0);
 	}
 
 	// reload the gun
@@ -235,6 +237,7 @@ public class SMG : MonoBehaviour {
 	        yield return new WaitForSeconds(reloadTime);
 	
 	        bulletsLeft = bulletsPerClip;
+	        clips--;
 	        reloading = false;
 		}
 	}
