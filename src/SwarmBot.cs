@@ -172,14 +172,14 @@ public class SwarmBot : BaseBot
 			{
 				player = obj.transform;
 			}
-			if (player)
-			{
-				playerController = player.GetComponent<IMController>();
-			}
+		}
+		if (player)
+		{
+			playerController = player.GetComponent<IMController>();
 		}
 		
 		// Add player to the 'patrol points'
-		if (bFollowOnAwake)
+		if (bFollowOnAwake && player)
 		{
 			target = player;
 			// Adds the player to patrolObjects, so idle wandering also heads for the player;
@@ -325,9 +325,9 @@ public class SwarmBot : BaseBot
 
 			if (target)
 			{
-				// Vector from target to bot; a negative dot with the target's forward means the
-				// bot is in front of the target.
-				Vector3 localToTarget = transform.position - target.position;
+				// Vector from bot to target; a negative dot with the target's forward means the
+				// target faces the bot, so the bot is in front of the target.
+				Vector3 localToTarget = target.position - transform.position;
 				float similarity = Vector3.Dot(localToTarget.normalized, target.forward);
 				
 				if ((localToTarget.magnitude < meleeDistance*2.0f) &&
@@ -839,7 +839,7 @@ public class SwarmBot : BaseBot
 				
 				// Damage other Bots that are not attacker
 				RaycastHit xhit = new RaycastHit();
-				Vector3 normal = (col.transform.parent.position - botCenter.transform.position).normalized;
+				Vector3 normal = (col.transform.parent.position - (botCenter ? botCenter.transform.position : transform.position + transform.up)).normalized;
 				// Built with an empty RaycastHit, so receivers see no hit collider, point or
 				// normal from it.
 				HitInfo hi = new HitInfo(xhit, normal, EMPDamage, EMPDamage, gameObject);

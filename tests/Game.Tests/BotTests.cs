@@ -89,6 +89,7 @@ namespace Game.Tests
             RunUntil(() => s_Player.pains.Count > 0, 5, "a melee hit");
             Assert.Equal(5f, s_Player.pains[0].damage);
             Assert.True(s_Player.shakes > 0 && Sounds("swarmbot_attack_") > 0);
+            Assert.True(s_Player.focus > 0, "the focus lock warns of the bot in front");
 
             var deaths = Deaths(bot);
             for (int i = 0; i < 3; i++) { Assert.Equal("Base HumanSpine3 Hitbox", Shoot(Part(bot, "Base HumanSpine3").position).name); Host.Step(); }
@@ -101,6 +102,10 @@ namespace Game.Tests
             int pains = s_Player.pains.Count;
             Wait(1);
             Assert.Equal(pains, s_Player.pains.Count);
+
+            s_Player.tag = "Untagged";   // a bot that starts with no player about idles without one
+            Scenes.PlaceBot(Scenes.SwarmBotPrefab, null, new Vector3(0, 0, 40));
+            Wait(2);
             Assert.Empty(Host.Errors);
         }
 
@@ -148,6 +153,7 @@ namespace Game.Tests
             StartGame();
             GameObject[] bots = Place(new Vector3(0, 0, 10), null, (Scenes.EmpBotPrefab, new Vector3(0, 0, 12)), (Scenes.SwarmBotPrefab, new Vector3(2.5f, 0, 12)), (Scenes.SwarmBotPrefab, new Vector3(0, 0, 55)));
             var emp = Deaths(bots[0]);
+            bots[0].GetComponent<SwarmBot>().botCenter = null;   // optional: the effects fall back to the bot's own position
             SwarmBot near = bots[1].GetComponent<SwarmBot>(), far = bots[2].GetComponent<SwarmBot>();
             near.health = 100;
             RunUntil(() => emp.Count > 0, 6, "the EMP");
@@ -161,6 +167,22 @@ namespace Game.Tests
             Vector3 stunned = near.transform.position;
             Wait(1.5f);
             Assert.True(Vector3.Distance(stunned, near.transform.position) < 0.1f, "stunned");
+        }
+
+        [Fact]
+        public void ASwarmBotGivenThePlayerLeavesItOnceItIsDead()
+        {
+            StartGame();
+            Host.LoadLevel("Hub");
+            RunUntil(() => GameManager.instance && GameManager.instance.IsInputAllowed(), 6, "the level to run");
+            var p = (IMController)UnityEngine.Object.FindObjectOfType(typeof(IMController));
+            GameObject bot = Scenes.PlaceBot(Scenes.SwarmBotPrefab, null, p.transform.position + p.transform.forward * 2.5f);
+            bot.GetComponent<SwarmBot>().player = p.transform;   // assigned as in the inspector, not found by tag
+            RunUntil(() => Sounds("swarmbot_attack_") > 0, 5, "a melee attack");
+            p.SendMessage("TakePain", 1000f);
+            int attacks = Sounds("swarmbot_attack_");
+            Wait(1.5f);
+            Assert.Equal(attacks, Sounds("swarmbot_attack_"));
         }
 
         [Fact]
