@@ -176,7 +176,7 @@ public abstract class BaseBot : MonoBehaviour
 				// pair this one is.
 				if(bAlive != bot.bAlive)
 				{
-					if(bAlive)
+					if(!bAlive)
 					{
 						foreach(Collider c in this.GetComponentsInChildren<Collider>())
 						{
@@ -194,7 +194,7 @@ public abstract class BaseBot : MonoBehaviour
 						}
 					}
 				}
-				if(bAlive)
+				if(!bAlive && playerCharacterController)
 				{
 					foreach(Collider c in this.GetComponentsInChildren<Collider>())
 					{
