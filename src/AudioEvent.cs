@@ -424,20 +424,19 @@ public class AudioEvent : MonoBehaviour
 
             if (reverbShortActive == true && shortReverbSoundClips.Length > 0)
             {
-                // The reverb arrays are indexed with the same clip index as the direct clip, so
-                // each reverb array needs at least as many entries as directSoundClips. Otherwise
-                // this index can run past its end.
-                PlayClip(shortReverbSoundClips[randomPool[randomInt]], "ShortReverb", true, gameObjectTransform.position, newPitch);
+                // The reverb arrays are indexed with the same clip index as the direct clip,
+                // wrapped to the array's length, so a single reverb clip serves every pick.
+                PlayClip(shortReverbSoundClips[randomPool[randomInt] % shortReverbSoundClips.Length], "ShortReverb", true, gameObjectTransform.position, newPitch);
             }
 
             if (reverbMediumActive == true && mediumReverbSoundClips.Length > 0)
             {
-                PlayClip(mediumReverbSoundClips[randomPool[randomInt]], "MediumReverb", true, gameObjectTransform.position, newPitch);
+                PlayClip(mediumReverbSoundClips[randomPool[randomInt] % mediumReverbSoundClips.Length], "MediumReverb", true, gameObjectTransform.position, newPitch);
             }
 
             if (reverbLongActive == true && longReverbSoundClips.Length > 0)
             {
-                PlayClip(longReverbSoundClips[randomPool[randomInt]], "LongReverb", true, gameObjectTransform.position, newPitch);
+                PlayClip(longReverbSoundClips[randomPool[randomInt] % longReverbSoundClips.Length], "LongReverb", true, gameObjectTransform.position, newPitch);
             }
 
             // Target reverb layers are not parented to this object and play at the reverb volume
@@ -445,17 +444,17 @@ public class AudioEvent : MonoBehaviour
             // object and the player.
             if (targetReverbShortActive == true && targetReverbShortSoundClip.Length > 0)
             {
-                PlayClip(targetReverbShortSoundClip[randomPool[randomInt]], "targetReverbShort", false, targetReverbVolumePosition, newPitch);
+                PlayClip(targetReverbShortSoundClip[randomPool[randomInt] % targetReverbShortSoundClip.Length], "targetReverbShort", false, targetReverbVolumePosition, newPitch);
             }
 
             if (targetReverbMediumActive == true && targetReverbMediumSoundClip.Length > 0)
             {
-                PlayClip(targetReverbMediumSoundClip[randomPool[randomInt]], "targetReverbMedium", false, targetReverbVolumePosition, newPitch);
+                PlayClip(targetReverbMediumSoundClip[randomPool[randomInt] % targetReverbMediumSoundClip.Length], "targetReverbMedium", false, targetReverbVolumePosition, newPitch);
             }
 
             if (targetReverbLongActive == true && targetReverbLongSoundClip.Length > 0)
             {
-                PlayClip(targetReverbLongSoundClip[randomPool[randomInt]], "targetReverbLong", false, targetReverbVolumePosition, newPitch);
+                PlayClip(targetReverbLongSoundClip[randomPool[randomInt] % targetReverbLongSoundClip.Length], "targetReverbLong", false, targetReverbVolumePosition, newPitch);
             }
 
             // Removing the chosen entry means every clip plays once before any clip repeats. For
@@ -554,17 +553,17 @@ public class AudioEvent : MonoBehaviour
 
         PlayClip(directSoundClips[playNextIndex], "Direct", true, gameObjectTransform.position, newPitch);
 
-        if (playNextIndex < shortReverbSoundClips.Length)
+        if (reverbShortActive == true && playNextIndex < shortReverbSoundClips.Length)
         {
             PlayClip(shortReverbSoundClips[playNextIndex], "ShortReverb", true, gameObjectTransform.position, newPitch);
         }
 
-        if (playNextIndex < mediumReverbSoundClips.Length)
+        if (reverbMediumActive == true && playNextIndex < mediumReverbSoundClips.Length)
         {
             PlayClip(mediumReverbSoundClips[playNextIndex], "MediumReverb", true, gameObjectTransform.position, newPitch);
         }
 
-        if (playNextIndex < longReverbSoundClips.Length)
+        if (reverbLongActive == true && playNextIndex < longReverbSoundClips.Length)
         {
             PlayClip(longReverbSoundClips[playNextIndex], "LongReverb", true, gameObjectTransform.position, newPitch);
         }

@@ -94,6 +94,11 @@ namespace Game.Tests
             Assert.NotEqual(heard[5], heard[6]);
             foreach (string l in AudioSource.Log.Where(l => l.StartsWith("audio: step")))
                 Assert.InRange(float.Parse(l.Split(" pitch ")[1].Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 0.95f, 1.05f);
+
+            AudioEvent knock = Make("knock", 3, 0.1f, x => { x.randomAudioClip = true; x.maxNumberOfVoices = 6; x.reverbShortActive = true; x.shortReverbSoundClips = new[] { Clip("knock_tail", 0.5f) }; });
+            for (int i = 0; i < 3; i++) { knock.Play(); Host.Step(); }
+            Assert.Equal(3, Heard("knock_tail").Length);
+            Assert.Equal(4, Heard("knock_").Distinct().Count());
         }
 
         [Fact]
@@ -104,6 +109,8 @@ namespace Game.Tests
             {
                 x.playSequential = true; x.crossfade = true; x.crossfadeTime = 0.2f; x.maxNumberOfVoices = 2;
                 x.mediumReverbSoundClips = new[] { Clip("count_tail_1", 1f), Clip("count_tail_2", 1f), Clip("count_tail_3", 1f) };
+                x.reverbMediumActive = true;
+                x.shortReverbSoundClips = new[] { Clip("count_short_1", 1f), Clip("count_short_2", 1f), Clip("count_short_3", 1f) };
             });
             e.Play();
             Wait(0.1f);
