@@ -126,6 +126,7 @@ public class MusicManager : MonoBehaviour
 		if(!fadeToCombat)
 		{
 			fadeToCombat = true;
+			fadeToIdle = false;
 			combat = true;
 			idleMusicStopped = false;
 			combatMusicStopped = false;
@@ -141,6 +142,7 @@ public class MusicManager : MonoBehaviour
 		if(combatMusicSound.IsPlaying() && !fadeToIdle)
 		{
 			fadeToIdle = true;
+			fadeToCombat = false;
 			combat = false;
 			idleMusicStopped = false;
 			combatMusicStopped = false;
@@ -186,6 +188,9 @@ public class MusicManager : MonoBehaviour
 	{
 		if(state == GameManager.State.Died || state == GameManager.State.AccessRestricted || state == GameManager.State.Outro)
 		{
+			fadeToCombat = false;
+			fadeToIdle = false;
+			combat = false;
 			if(combatMusicSound)
 				combatMusicSound.Stop();
 			if(idleMusicSound)

@@ -243,6 +243,46 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MusicFadesCutShortByCombatItsEndOrADeathEndOnTheRightTrack()
+        {
+            OpenHub();
+            MusicManager mm = MusicManager.instance;
+            Func<string, AudioSource> track = n => mm.GetComponentsInChildren<AudioSource>().SingleOrDefault(s => s.clip && s.clip.name == n);
+            mm.PlayCombatMusic();
+            Wait(5f);
+            mm.StopCombatMusic();
+            Wait(0.5f);
+            mm.PlayCombatMusic();
+            Wait(9f);
+            Assert.Null(track("music_idle"));
+            Assert.Equal(0.4f, track("music_combat").volume, 3);
+
+            mm.StopCombatMusic();
+            Wait(9f);
+            mm.PlayCombatMusic();
+            Host.Step();
+            UserManager.instance.MusicVolume = 1f;
+            Wait(4.5f);
+            Assert.Null(track("music_idle"));
+            mm.StopCombatMusic();
+            Wait(10f);
+            Assert.Null(track("music_combat"));
+            Assert.Equal(1f, track("music_idle").volume, 3);
+
+            mm.PlayCombatMusic();
+            Wait(0.5f);
+            GameManager.instance.PlayerDied();
+            Wait(0.5f);
+            Assert.Null(track("music_combat"));
+            Assert.Null(track("music_idle"));
+            RunUntil(() => Heard("barry_after_death").Any() && !SgtBarryManager.instance.Talking, 15, "Barry's line after the death");
+            UserManager.instance.MusicVolume = 0.7f;
+            Wait(3f);
+            Assert.Null(track("music_combat"));
+            Assert.Equal(0.7f, track("music_idle").volume, 3);
+        }
+
+        [Fact]
         public void D4_FootstepsFollowTheLegCyclesAndTheGaitWeights()
         {
             OpenHub();
