@@ -26,22 +26,26 @@ public class RadioStaticAudioEvent : AudioEvent {
 	
 	public void Play () {
 		base.Play();
-		radioStaticSound.Play();
+		if (radioStaticSound)
+			radioStaticSound.Play();
 	}
 	
 	public void Stop () {
 		base.Stop();
-		radioStaticSound.Stop();
+		if (radioStaticSound)
+			radioStaticSound.Stop();
 	}
 	
 	public void Pause () {
 		base.Pause();
-		radioStaticSound.Pause();
+		if (radioStaticSound)
+			radioStaticSound.Pause();
 	}
 	
 	public void Resume () {
 		base.Resume();
-		radioStaticSound.Resume();
+		if (radioStaticSound)
+			radioStaticSound.Resume();
 	}
 	
 	/// <summary>
@@ -50,8 +54,11 @@ public class RadioStaticAudioEvent : AudioEvent {
 	void Update () {
 		if (!IsPlaying ())
 		{
-			radioStaticSound.Stop();
-			Destroy (radioStaticSound.gameObject);
+			if (radioStaticSound)
+			{
+				radioStaticSound.Stop();
+				Destroy (radioStaticSound.gameObject);
+			}
 			Destroy (gameObject);
 		}
 	}	
