@@ -110,8 +110,8 @@ public class AudioManager : MonoBehaviour {
 	#endregion
 	#region Public Functionality
 	/// <summary>
-	/// Only 30, 35 and 40 have dedicated lines; any other value plays the generic line, which is
-	/// called without a null check.
+	/// Only 30, 35 and 40 have dedicated lines; any other value plays the generic line. Each line
+	/// plays only when its prefab was assigned.
 	/// </summary>
 	public void PlaySaraDefendThisArea(int seconds) {
 		
@@ -133,23 +133,26 @@ public class AudioManager : MonoBehaviour {
 			break;
 			
 		default:
-			saraDefendThisAreaSound.Play();
+			if (saraDefendThisAreaSound)
+				saraDefendThisAreaSound.Play();
 			break;
 		}
 	}
 	
 	/// <summary>
-	/// Both heartbeat calls assume heartbeatPrefab was assigned, since heartbeatSound is created
-	/// only then.
+	/// Both heartbeat calls do nothing when heartbeatPrefab was not assigned, since heartbeatSound
+	/// is created only then.
 	/// </summary>
 	public void FadeOutHeartbeat() {
 		
-		heartbeatSound.FadeOut();
+		if (heartbeatSound)
+			heartbeatSound.FadeOut();
 	}
 	
 	public void FadeInHeartbeat() {
 		
-		heartbeatSound.FadeIn();
+		if (heartbeatSound)
+			heartbeatSound.FadeIn();
 	}
 
 	#endregion
