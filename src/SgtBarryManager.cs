@@ -23,8 +23,8 @@ public class SgtBarryManager : MonoBehaviour
 	Comment comment;
 	
 	/// <summary>
-	/// Index into debriefingsSound; starts at 1, so with a single debriefing the first
-	/// PlayDebrief(Same) clamps it back to 0.
+	/// Index into debriefingsSound; starts at 1, and Start clamps it back to 0 when there is a
+	/// single debriefing.
 	/// </summary>
 	int debriefMeter = 1;
 	
@@ -108,6 +108,7 @@ public class SgtBarryManager : MonoBehaviour
 			{
 				debriefingsSound.Add(InstantiateAndParent(debriefing));
 			}
+			debriefMeter = Mathf.Min(debriefMeter, debriefingsSound.Count - 1);
 		}
 		
 		if(allCommentsPrefab)
@@ -264,7 +265,7 @@ public class SgtBarryManager : MonoBehaviour
 	
 	public void PlayDebriefGood()
 	{
-		debriefMeter = 1;
+		debriefMeter = Mathf.Min(1, debriefingsSound.Count - 1);
 		debrief = true;
 		state   = State.ReadyForStartNoise;
 	}
