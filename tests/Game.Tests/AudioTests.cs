@@ -94,6 +94,11 @@ namespace Game.Tests
             Assert.NotEqual(heard[5], heard[6]);
             foreach (string l in AudioSource.Log.Where(l => l.StartsWith("audio: step")))
                 Assert.InRange(float.Parse(l.Split(" pitch ")[1].Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 0.95f, 1.05f);
+
+            AudioEvent knock = Make("knock", 3, 0.1f, x => { x.randomAudioClip = true; x.maxNumberOfVoices = 6; x.reverbShortActive = true; x.shortReverbSoundClips = new[] { Clip("knock_tail", 0.5f) }; });
+            for (int i = 0; i < 3; i++) { knock.Play(); Host.Step(); }
+            Assert.Equal(3, Heard("knock_tail").Length);
+            Assert.Equal(4, Heard("knock_").Distinct().Count());
         }
 
         [Fact]
@@ -104,6 +109,8 @@ namespace Game.Tests
             {
                 x.playSequential = true; x.crossfade = true; x.crossfadeTime = 0.2f; x.maxNumberOfVoices = 2;
                 x.mediumReverbSoundClips = new[] { Clip("count_tail_1", 1f), Clip("count_tail_2", 1f), Clip("count_tail_3", 1f) };
+                x.reverbMediumActive = true;
+                x.shortReverbSoundClips = new[] { Clip("count_short_1", 1f), Clip("count_short_2", 1f), Clip("count_short_3", 1f) };
             });
             e.Play();
             Wait(0.1f);
@@ -233,6 +240,46 @@ namespace Game.Tests
             MovePlayer(6, 34);
             RunUntil(() => GameManager.instance.CurrentState == GameManager.State.AccessRestricted, 5, "the access restriction");
             Assert.Null(track("music_idle"));
+        }
+
+        [Fact]
+        public void MusicFadesCutShortByCombatItsEndOrADeathEndOnTheRightTrack()
+        {
+            OpenHub();
+            MusicManager mm = MusicManager.instance;
+            Func<string, AudioSource> track = n => mm.GetComponentsInChildren<AudioSource>().SingleOrDefault(s => s.clip && s.clip.name == n);
+            mm.PlayCombatMusic();
+            Wait(5f);
+            mm.StopCombatMusic();
+            Wait(0.5f);
+            mm.PlayCombatMusic();
+            Wait(9f);
+            Assert.Null(track("music_idle"));
+            Assert.Equal(0.4f, track("music_combat").volume, 3);
+
+            mm.StopCombatMusic();
+            Wait(9f);
+            mm.PlayCombatMusic();
+            Host.Step();
+            UserManager.instance.MusicVolume = 1f;
+            Wait(4.5f);
+            Assert.Null(track("music_idle"));
+            mm.StopCombatMusic();
+            Wait(10f);
+            Assert.Null(track("music_combat"));
+            Assert.Equal(1f, track("music_idle").volume, 3);
+
+            mm.PlayCombatMusic();
+            Wait(0.5f);
+            GameManager.instance.PlayerDied();
+            Wait(0.5f);
+            Assert.Null(track("music_combat"));
+            Assert.Null(track("music_idle"));
+            RunUntil(() => Heard("barry_after_death").Any() && !SgtBarryManager.instance.Talking, 15, "Barry's line after the death");
+            UserManager.instance.MusicVolume = 0.7f;
+            Wait(3f);
+            Assert.Null(track("music_combat"));
+            Assert.Equal(0.7f, track("music_idle").volume, 3);
         }
 
         [Fact]
