@@ -82,12 +82,12 @@ public class StreamAdditiveSceneManager : MonoBehaviour
             {
                 scene.download = new WWW(scene.url);
             }
-                        
-            if (Application.platform == RuntimePlatform.OSXWebPlayer || Application.platform == RuntimePlatform.WindowsWebPlayer)
+            else if (Application.platform == RuntimePlatform.OSXWebPlayer || Application.platform == RuntimePlatform.WindowsWebPlayer)
             {
-                // Resolves relative bundle URLs against the folder of the page's player file. If
-                // the player file name is absent, IndexOf returns -1 and Substring throws.
-                string baseUrl = Application.absoluteURL.Substring(0, Application.absoluteURL.IndexOf("runningman.unity3d"));
+                // Resolves relative bundle URLs against the folder of the page's player file,
+                // whatever the player file is called (the query string is left out).
+                string pageUrl = Application.absoluteURL.Split('?')[0];
+                string baseUrl = pageUrl.Substring(0, pageUrl.LastIndexOf('/') + 1);
 
                 if (usingCache)
                 {
@@ -104,7 +104,7 @@ public class StreamAdditiveSceneManager : MonoBehaviour
             {
                 scene.download = new WWW("file://" + Application.dataPath + "/../" + scene.url); //only works in the bundle, so cheat and go back a directory
             }
-            else if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.OSXPlayer)
+            else
             {
                 scene.download = new WWW("file://" + scene.url);
             }

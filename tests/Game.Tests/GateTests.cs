@@ -117,15 +117,17 @@ namespace Game.Tests
             Wait(1f);
             Assert.Contains(server.Requests, r => r.StartsWith("GameStat,first,playerdied,"));
 
-            // A second run with the same server: UserInitialize brings the progress back.
+            // A second run with the same server, on a page whose player file has another name:
+            // UserInitialize brings the progress back, the bundle comes from the page's folder.
             int port = server.Port;
             Host.Reset();
-            Application.SetWebPage("http://127.0.0.1:" + port + "/game/runningman.unity3d?127.0.0.1:" + port + "&second");
+            Application.SetWebPage("http://127.0.0.1:" + port + "/game/play.unity3d?127.0.0.1:" + port + "&second");
             StartGame();
             RunUntil(() => UserManager.instance.UserInitialized, 2, "the user to be initialized");
             Host.Step();
             Assert.Equal(3, LevelManager.instance.lastReachedCheckpoint.levelIndex);
             Assert.Equal(GameManager.Difficulty.Medium, LevelManager.instance.lastUnlockedCheckpoint.difficulty);
+            RunUntil(() => GameObject.Find("Loader Click To Start"), 5, "the bundle");
         }
 
         static string Encode(string s) { return (string)typeof(UserManager).GetMethod("encode", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(UserManager.instance, new object[] { s }); }

@@ -45,6 +45,25 @@ namespace Game.Tests
             Host.Step(); Host.Step();
             Assert.True(Screen.fullScreen);
             Assert.True(OnScreen("icon_fullscreen_on"));
+
+            GUI.Click("icon_fullscreen_on");
+            Host.Step(); Host.Step();
+            Assert.False(Screen.fullScreen);
+            Assert.Equal(1920, Screen.width);
+        }
+
+        [Fact]
+        public void AnAbsoluteBundleUrlIsDownloadedAsItIs()
+        {
+            string url = StaticSceneBundle.mainScene.url;
+            StaticSceneBundle.mainScene.url = "file://" + System.IO.Path.Combine(System.AppContext.BaseDirectory, url);
+            try
+            {
+                StartGame();
+                RunUntil(() => GameObject.Find("Loader Click To Start"), 5, "the centre to switch on");
+                Assert.Empty(Host.Errors);
+            }
+            finally { StaticSceneBundle.mainScene.url = url; }
         }
 
         class Observer : MonoBehaviour
