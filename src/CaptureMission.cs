@@ -62,8 +62,8 @@ public class CaptureMission : Mission
 	
 	private void PlayerTriggeredCapturePoint(PlayerInsideTrigger sender, bool entered)
 	{
-		// Only when mission is running and idle
-		if(state == State.Running && missionState == MissionState.Idle)
+		// Only on entering, when mission is running and idle
+		if(entered && state == State.Running && missionState == MissionState.Idle)
 		{
 			for(int i = 0; i < captureAreas.Length; i++)
 			{
@@ -188,30 +188,30 @@ public class CaptureMission : Mission
 							yield return 0;
 						}
 					}
+				}
 
-					// start next area, if player is in trigger
+				// start next area, if player is in trigger
+				{
+					bool foundArea = false;
+					
+					foreach(CaptureArea area in captureAreas) // next capture area
 					{
-						bool foundArea = false;
-						
-						foreach(CaptureArea area in captureAreas) // next capture area
+						// Continues straight into the next area only if the player already
+						// stands on its start trigger.
+						if(!area.Captured && area.startTrigger.PlayerInside)
 						{
-							// Continues straight into the next area only if the player already
-							// stands on its start trigger.
-							if(!area.Captured && area.startTrigger.PlayerInside)
-							{
-								StartCapturingArea(area);
-								foundArea = true;
-								break;
-							}	
-						}
+							StartCapturingArea(area);
+							foundArea = true;
+							break;
+						}	
+					}
+					
+					// player was not at any area, reset
+					if(!foundArea)
+					{
+						missionState = MissionState.Idle;
 						
-						// player was not at any area, reset
-						if(!foundArea)
-						{
-							missionState = MissionState.Idle;
-							
-							UpdateWaypoints(null);
-						}
+						UpdateWaypoints(null);
 					}
 				}
 			}

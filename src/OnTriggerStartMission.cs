@@ -22,12 +22,12 @@ public class OnTriggerStartMission : MonoBehaviour {
 
 	void OnTriggerEnter(Collider other) {
 
-		if (other == player.collider) {
+		// Unity sends trigger callbacks to disabled behaviours too, so the enabled flag is checked
+		// here to stop repeat starts.
+		if (enabled && other == player.collider) {
 			if(levelObject)
 				levelObject.SendMessage("StartMission");
 
-			// Disabling stops repeat starts, since Unity skips trigger callbacks on disabled
-			// behaviours.
 			this.enabled= false;
 		}
 	}

@@ -167,10 +167,13 @@ public class TutorialMission : Mission {
 			GameObject soundObj = Instantiate(curKillRoom.soundBeforeSpawn.gameObject) as GameObject;
 			
 			AudioEvent soundEvent = soundObj.GetComponent<AudioEvent>();
-			while (soundEvent.IsPlaying())
+			// Waits at least one frame before checking, giving the new audio event time to start
+			// playing.
+			do
 			{
 				yield return null;
 			}
+			while (soundEvent.IsPlaying());
 		}
 		
 		// Set before the spawn delay, so kills in this second already count toward clearing the

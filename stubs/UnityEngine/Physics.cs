@@ -773,10 +773,11 @@ namespace UnityEngine
 
         // ------------------------------------------------------------ the fixed step
 
+        /// <summary>Collision and trigger messages reach disabled scripts too, as the engine sends them.</summary>
         static void Send(Collider target, string message, object value)
         {
             GameObject go = target.m_GameObject;
-            if (go != null && !go.m_Destroyed) Host.SendPhysics(go, message, value);
+            if (go != null && !go.m_Destroyed) Host.Send(new[] { go }, message, value, SendMessageOptions.DontRequireReceiver);
         }
 
         static Collision Seen(Collider other, Pair p, bool enter, bool fromA)

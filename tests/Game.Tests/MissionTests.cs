@@ -66,18 +66,30 @@ namespace Game.Tests
             Assert.Contains(AudioSource.Log, l => l.Contains("sara_goto_exit_door"));
         }
 
+        class StartCounter : MonoBehaviour
+        {
+            public int count;
+            void StartMission() { count++; }
+        }
+
         [Fact]
         public void C9_KillRoomsOneAfterAnotherThenTheLastDoorAtTheEnd()
         {
             StartGame();
             Transform level = OpenMission("Tutorial");
+            StartCounter starts = level.gameObject.AddComponent<StartCounter>();
             Walk(level, new Vector3(0, 0, 5));
             Assert.Contains(AudioSource.Log, l => l.Contains("sara_start_mission"));
+            Walk(level, new Vector3(0, 0, 3));
+            Walk(level, new Vector3(0, 0, 5));
+            Assert.Equal(1, starts.count);
             for (int room = 1; room <= 3; room++)
             {
                 Door door = level.Find("Kill Room " + room + " Door").GetComponent<Door>();
                 Assert.Contains(level.Find("Kill Room " + room + " Waypoint"), WaypointManager.instance.waypoints);
                 Walk(level, new Vector3(0, 0, 9 + 10 * (room - 1)));
+                Wait(1.4f);
+                Assert.Empty(LiveBots());
                 RunUntil(() => LiveBots().Length == (room == 1 ? 1 : 2), 4, "room " + room + "'s bots");
                 Assert.Contains(AudioSource.Log, l => l.Contains("sara_kill_room_" + room));
                 Assert.True(door.IsClosed, "room " + room + " door closed");
@@ -212,6 +224,21 @@ namespace Game.Tests
             Walk(area2, Vector3.zero);
             RunUntil(() => Host.Behaviours<BotGroup>().Any(), 5, "a bot group");
             RunsToItsEnd(level, "Hub");
+        }
+
+        [Fact]
+        public void C8_WithoutTheAreaSecuredLineTheNextAreaCanStillBeTaken()
+        {
+            StartGame();
+            Transform level = OpenMission("Capture");
+            foreach (CaptureMission m in level.GetComponents<CaptureMission>()) m.saraAreaSecured = null;
+            HUDManager hud = Player.GetComponent<HUDManager>();
+            Walk(level, new Vector3(0, 0, 5));
+            Walk(level.Find("Area 1"), Vector3.zero);
+            Assert.True(hud.hudMissionProgress.enabled);
+            RunUntil(() => !hud.hudMissionProgress.enabled, 12, "area 1 to be captured");
+            Walk(level.Find("Area 2"), Vector3.zero);
+            RunUntil(() => hud.hudMissionProgress.enabled, 2, "area 2's capture to start");
         }
 
         [Fact]
