@@ -6,6 +6,7 @@ public class AutoQuality : MonoBehaviour {
 	private float avgFrameTime = 0; 
 	private int maxSize = 1000;
 	private float targetFrameRate = 40;
+	private int framesToMeasure = 0; // frames left until the average holds only frames of the current level
 	
 	/// <summary>
 	/// Prefilled with 1000 frames at 1/40 s, so the sum starts at 25 s and the estimate starts at
@@ -36,12 +37,22 @@ public class AutoQuality : MonoBehaviour {
 		avgFrameTime -= firstFrameTime;
 		avgFrameTime += frameTime;
 		
+		// After a change, the next one waits until the average no longer holds frames of the old level
+		if(framesToMeasure > 0) {
+			framesToMeasure--;
+			return;
+		}
+		
 		// Decrease quality if avgFrameTime is below the target frame rate (40)
-		if(maxSize/avgFrameTime < targetFrameRate)     
+		if(maxSize/avgFrameTime < targetFrameRate) {
 			QualitySettings.DecreaseLevel();
+			framesToMeasure = maxSize;
+		}
 		
 		// Increase quality is the frame rate is above 50
-		if(maxSize/avgFrameTime > targetFrameRate+10)
+		if(maxSize/avgFrameTime > targetFrameRate+10) {
 			QualitySettings.IncreaseLevel();
+			framesToMeasure = maxSize;
+		}
 	}
 }

@@ -264,7 +264,8 @@ namespace Game.Tests
             Assert.True(OnScreen("Hub") && OnScreen("Capture"));
             Assert.Equal(QualityLevel.Good, QualitySettings.currentLevel);
             Wait(6f);
-            Assert.Equal(QualityLevel.Fantastic, QualitySettings.currentLevel);
+            Assert.Equal(QualityLevel.Beautiful, QualitySettings.currentLevel);
+            RunUntil(() => QualitySettings.currentLevel == QualityLevel.Fantastic, 17, "the next step up after a new stretch of frames");
             GUI.Click("Corridor");
             RunUntil(() => Application.loadedLevelName == "Corridor", 2, "the chosen level");
 
