@@ -870,9 +870,8 @@ public class GameManager : MonoBehaviour {
                         idxScreenRes++;
                     }
                 }
-                // The upper bound allows resolutions.Length, which lies past the last index. The
-                // buttons above keep the index below it.
-                idxScreenRes = Mathf.Clamp( idxScreenRes, 0, resolutions.Length );
+                // Keeps the index inside the list, which may have shrunk since it was chosen.
+                idxScreenRes = Mathf.Clamp( idxScreenRes, 0, resolutions.Length - 1 );
                 Resolution res = resolutions[idxScreenRes];
                 string resolution = res.width + " x " + res.height;
                 if(res.refreshRate != 0)

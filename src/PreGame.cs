@@ -61,6 +61,12 @@ public class PreGame : MonoBehaviour
         }       
     }
 
+    void OnDestroy()
+    {
+        // The stream events outlive this loader, so the handler is taken off when it goes.
+        AdditiveSceneStreaming.StreamEventsSingleton.Instance.StreamFinished -= StreamFinished;
+    }
+
     void StreamFinished( System.Object source, AdditiveSceneStreaming.StreamFinishedEventArgs e )
     {
         // Only the main scene bundle counts; other finished streams are ignored.
