@@ -72,12 +72,11 @@ public class SwarmBot_old3 : BaseBot_old
             // This throws if no object is tagged Player, because .transform is read before the
             // null check below.
             player = GameObject.FindGameObjectWithTag("Player").transform;
-            if (player)
-            {
-                // Only set when the player is found here. An assigned player leaves this null, so
-                // IsTargetValid then never rejects a dead player.
-                playerController = player.GetComponent<IMController>();
-            }
+        }
+        if (player)
+        {
+            // Set for a found or an assigned player, so IsTargetValid rejects a dead player.
+            playerController = player.GetComponent<IMController>();
         }
 
         if (bFollowOnAwake)
@@ -514,12 +513,13 @@ public class SwarmBot_old3 : BaseBot_old
         foreach (Collider c in colliderList)
         {
             c.gameObject.SendMessage("EMPStruck", empDebuffDuration, SendMessageOptions.DontRequireReceiver);
-            // An empty RaycastHit is passed, so receivers reading hit.point or hit.normal get zero
-            // vectors.
+            // The RaycastHit carries no collider; its point and normal are where the pulse meets
+            // the struck collider, facing back to the bot, for the receivers' hit effects.
             RaycastHit hit = new RaycastHit();
-            // botCenter must be assigned here and in SpawnDeathEffect's explosion force, unlike
-            // the death FX path, which checks it first.
-            Vector3 direction = (c.transform.position - botCenter.transform.position).normalized;
+            // Without a botCenter the pulse spreads from the bot's own position, as the death FX do.
+            Vector3 direction = (c.transform.position - (botCenter ? botCenter.transform : transform).position).normalized;
+            hit.point = c.ClosestPointOnBounds(transform.position);
+            hit.normal = -direction;
             HitInfo hItem = new HitInfo(hit, direction, EMPDamage, EMPDamage, this.gameObject);
             c.gameObject.SendMessage("TakeHitInfo", hItem, SendMessageOptions.DontRequireReceiver);
         }
@@ -551,7 +551,7 @@ public class SwarmBot_old3 : BaseBot_old
             {
                 if (part.rigidbody)
                 {
-                    part.rigidbody.AddExplosionForce(2000, botCenter.transform.position, 4.0f, 0.7f);
+                    part.rigidbody.AddExplosionForce(2000, (botCenter ? botCenter.transform : transform).position, 4.0f, 0.7f);
                 }
             }
         }
