@@ -218,10 +218,13 @@ public class Swarmbot_old : BaseBot
 		if(bRaged || distance.sqrMagnitude < (chargeDistance * chargeDistance)) {
 			bRaged = true;
 			MoveTowards(target.position, rageSpeed);
-			// sndNormal and sndRage are used without null checks here, so both sound prefabs must
-			// be assigned.
-			sndNormal.Stop();
-			sndRage.LoopPlay();
+			// Either sound may be missing, as Awake allows.
+			if(sndNormal) {
+				sndNormal.Stop();
+			}
+			if(sndRage) {
+				sndRage.LoopPlay();
+			}
 			return true;
 		}
 		return false;
@@ -255,8 +258,10 @@ public class Swarmbot_old : BaseBot
 		return bRes;
 	}
 	private void SpawnExplosionEffect() {
-		AudioEvent snd = Instantiate(sndExplodePrefab) as AudioEvent;
-		snd.transform.position = transform.position;
+		if(sndExplodePrefab) {
+			AudioEvent snd = Instantiate(sndExplodePrefab) as AudioEvent;
+			snd.transform.position = transform.position;
+		}
 		if(physicMaterial) {
 			CombinedParticleEmitters particleEmitter = ImpactEffectManager.instance.GetParticleEmitter(physicMaterial);
 			if(particleEmitter) {
@@ -267,8 +272,10 @@ public class Swarmbot_old : BaseBot
 	}
 	
 	protected override void SpawnDeathEffect() {
-		AudioEvent snd = Instantiate(sndExplodePrefab) as AudioEvent;
-		snd.transform.position = transform.position;
+		if(sndExplodePrefab) {
+			AudioEvent snd = Instantiate(sndExplodePrefab) as AudioEvent;
+			snd.transform.position = transform.position;
+		}
 		if(deathExplosionPrefab) {
 			GameObject obj = Instantiate(deathExplosionPrefab, 
 				transform.position + transform.up, Quaternion.identity) as GameObject;
