@@ -104,13 +104,16 @@ public class SwarmBot_old2 : MonoBehaviour {
 			}
 			if(state == State.Active) {
 				state = State.Rage;
-				// sndNormal and sndRage are dereferenced without null checks, so both prefabs must
-				// be set.
-				sndNormal.Stop();
-				sndRage.Play();
+				// Either sound may be missing, as Awake allows.
+				if(sndNormal) {
+					sndNormal.Stop();
+				}
+				if(sndRage) {
+					sndRage.Play();
+				}
 			}
 		}
-		else {
+		else if(distance >= chargeDistance) {
 			charged = false;
 		}
 		
@@ -126,8 +129,10 @@ public class SwarmBot_old2 : MonoBehaviour {
 		StartPathCreation();
 	}
 	private void Explode() {
-		AudioEvent snd = Instantiate(sndExplodePrefab) as AudioEvent;
-		snd.transform.position = transform.position;
+		if(sndExplodePrefab) {
+			AudioEvent snd = Instantiate(sndExplodePrefab) as AudioEvent;
+			snd.transform.position = transform.position;
+		}
 		CombinedParticleEmitters particleEmitter = ImpactEffectManager.instance.GetParticleEmitter(physicMaterial);
 		if(particleEmitter) {
 			particleEmitter.transform.position = transform.position + Vector3.up;
@@ -145,7 +150,16 @@ public class SwarmBot_old2 : MonoBehaviour {
 		Explode();
 	}
 	private void TakeHitInfo(HitInfo hi) {
-		state = State.Rage;
+		// A hit rages the bot as coming near does, sounds included.
+		if(state == State.Active) {
+			state = State.Rage;
+			if(sndNormal) {
+				sndNormal.Stop();
+			}
+			if(sndRage) {
+				sndRage.Play();
+			}
+		}
 		// Charge-collider and head hits kill outright. The head hit also drops a copy of the head
 		// that is knocked away by a force and destroyed after 5 s.
 		if(hi.hit.collider == chargeCollider) {
@@ -156,9 +170,9 @@ public class SwarmBot_old2 : MonoBehaviour {
 				TimeManager.instance.GoBulletTime();
 			}
 			health = 0;
-			headCollider.gameObject.active = false;
 			
 			GameObject head = Instantiate(headCollider.gameObject, hi.hit.collider.transform.position + (Vector3.up * 0.5f), hi.hit.collider.transform.rotation) as GameObject;
+			headCollider.gameObject.active = false;
 			TimedDestruction timedDestruction = head.AddComponent<TimedDestruction>();
 			timedDestruction.timeToDestroy = 5.0f;
 			Rigidbody rigidbody = head.AddComponent<Rigidbody>();
