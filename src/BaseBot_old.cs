@@ -162,11 +162,11 @@ public abstract class BaseBot_old : MonoBehaviour {
 				{
 					hitRigid = hi.hit.collider.rigidbody;
 				}
-				else if(hi.hit.transform.parent.collider && hi.hit.transform.parent.collider.rigidbody)
+				else if(hi.hit.transform.parent && hi.hit.transform.parent.collider && hi.hit.transform.parent.collider.rigidbody)
 				{
 					hitRigid = hi.hit.transform.parent.collider.rigidbody;
 				}
-				else if(hi.hit.transform.parent.parent.collider && hi.hit.transform.parent.parent.collider.rigidbody)
+				else if(hi.hit.transform.parent && hi.hit.transform.parent.parent && hi.hit.transform.parent.parent.collider && hi.hit.transform.parent.parent.collider.rigidbody)
 				{
 					hitRigid = hi.hit.transform.parent.parent.collider.rigidbody;
 				}
