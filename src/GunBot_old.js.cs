@@ -59,6 +59,7 @@ public class GunBot_old : MonoBehaviour
 	void Awake()
 	{
 		controller = GetComponent<CharacterController>();
+		currentSpeed = normalSpeed;
 		
 		if (physicMaterial)
 		{
@@ -179,10 +180,8 @@ public class GunBot_old : MonoBehaviour
 		float distance = (focusTarget.position-transform.position).magnitude;
 		Vector3 forward = (focusTarget.position-transform.position).normalized;
 		
-		currentForward = forward;
-		
 		// Outside attackRadius ± thresshold the bot moves forward (too far) or backward (too
-		// close); inside the band it strafes.
+		// close); inside the band it strafes, keeping the side it last picked.
 		if (distance > attackRadius + thresshold)
 		{
 			currentSpeed = normalSpeed;
