@@ -261,12 +261,7 @@ namespace Game.Tests
             {
                 group = Content.Obj("BotGroup", l, new Vector3(0, 0, 17));
                 Content.Add<BotGroup>(group);
-                GameObject fx = Content.Obj("Impact");
-                Content.Add<CombinedParticleEmitters>(fx);
-                Content.Add<ImpactEffectManager>(Content.Obj("Impact Effects", l), m => m.defaultImpactEffect = new ImpactEffectManager.ImpactEffect
-                {
-                    combinedParticleEmittersPrefab = Content.Prefab(fx).GetComponent<CombinedParticleEmitters>(), audioEventPrefab = Content.OneShot("impact"),
-                });
+                ImpactEffects(l);
             }, (Scenes.TestBotPrefab, new Vector3(-1, 0, 19)), (Scenes.ExplodingBotPrefab, new Vector3(6, 0, 16)), (Scenes.OldGunBotPrefab, new Vector3(-6, 0, 16)));
             GameObject[] old = { Scenes.PlaceBot(Scenes.OldSwarmBotPrefab, group.transform, new Vector3(-2, 0, 0)), Scenes.PlaceBot(Scenes.OldSwarmBotPrefab, group.transform, new Vector3(2, 0, 0)) };
             int groupDeaths = 0;
@@ -290,6 +285,85 @@ namespace Game.Tests
             Host.Step();
             Assert.False(bots[2]);
             Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void C3_OlderBotsWithUnsetPartsStillFightDieAndStrafe()
+        {
+            StartGame();
+            // the older GunBot, placed inside its attack band (radius 5 ± 1), strafes there: a good part of its
+            // moves goes sideways (closing in on the player it would move along its facing)
+            Transform gun = Place(new Vector3(0, 0, 10), null, (Scenes.OldGunBotPrefab, new Vector3(-5, 0, 8)))[0].transform;
+            Vector3 last = gun.position;
+            float sideways = 0, travel = 0;
+            for (int i = 0; i < 6 * 60; i++)
+            {
+                Host.Step();
+                sideways += Mathf.Abs(Vector3.Dot(gun.position - last, gun.right));
+                travel += Vector3.Distance(last, gun.position);
+                last = gun.position;
+            }
+            Assert.True(travel > 1 && sideways > travel / 3, "moved " + travel + ", sideways " + sideways);
+
+            var testBot = Scenes.TestBotPrefab.GetComponent<Swarmbot_old>();
+            testBot.sndNormalPrefab = testBot.sndRagePrefab = testBot.sndExplodePrefab = null;
+            GameObject[] bots = Place(new Vector3(0, 0, 10), ImpactEffects,
+                (Scenes.TestBotPrefab, new Vector3(-3, 0, 14)), (Scenes.OldSwarmBotPrefab, new Vector3(3, 0, 13)), (Scenes.OldSwarmBotPrefab, new Vector3(0, 0, 40)),
+                (Scenes.ExplodingBotPrefab, new Vector3(0, 0, 25)));
+            var charged = bots[1].GetComponent<SwarmBot_old3>();
+            charged.bEMPCharged = true;
+            charged.botCenter = null;
+            var test = Deaths(bots[0]);
+            var old = new List<BaseBot_old.DeathType>();
+            foreach (int i in new[] { 1, 2 }) bots[i].GetComponent<BaseBot_old>().OnDeath += (b, by, t) => old.Add(t);
+
+            // a shot head comes off and flies
+            Shoot(bots[3].transform.Find("Head").collider.bounds.center);
+            GameObject head = GameObject.Find("Head(Clone)");
+            Assert.True(head);
+            Vector3 from = head.transform.position;
+            Wait(1);
+            Assert.True(Vector3.Distance(from, head.transform.position) > 0.2f, "head from " + from + " at " + head.transform.position);
+
+            // a killing hit on the controller of a bot placed in the level
+            CharacterController cc = bots[2].GetComponent<CharacterController>();
+            Assert.True(cc.Raycast(new Ray(cc.bounds.center - Vector3.forward * 2, Vector3.forward), out RaycastHit onRoot, 5f));
+            bots[2].SendMessage("TakeHitInfo", new HitInfo(onRoot, Vector3.forward, 10f, 100f, s_Player.gameObject));
+            Assert.Equal(new[] { BaseBot_old.DeathType.Shot }, old);
+
+            RunUntil(() => old.Count == 2, 10, "the charged bot to pulse");
+            Assert.Equal(new[] { BaseBot.DeathType.Exploded }, test);
+            Assert.Equal(BaseBot_old.DeathType.Exploded, old[1]);
+            Assert.Equal(1, s_Player.pains.Count(p => p.damage == 10f));
+            Assert.Equal(1, s_Player.pains.Count(p => p.damage == 90f));
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void C3_AnOlderBotGivenThePlayerLeavesItAloneWhenDead()
+        {
+            StartGame();
+            Application.LoadLevel("Arena");
+            Host.Step();
+            GameObject player = GameObject.FindWithTag("Player");
+            SwarmBot_old3 given = Scenes.PlaceBot(Scenes.OldSwarmBotPrefab, null, player.transform.position + new Vector3(0, 0, 1.5f)).GetComponent<SwarmBot_old3>();
+            given.player = player.transform;
+            player.SendMessage("TakePain", 1000f);
+            int strikes = Sounds("oldswarmbot_attack_");
+            Wait(3);
+            Assert.Equal(strikes, Sounds("oldswarmbot_attack_"));
+            Assert.Empty(Host.Errors);
+        }
+
+        /// <summary>The impact effects the older bots' explosions take their particles from.</summary>
+        static void ImpactEffects(Transform level)
+        {
+            GameObject fx = Content.Obj("Impact");
+            Content.Add<CombinedParticleEmitters>(fx);
+            Content.Add<ImpactEffectManager>(Content.Obj("Impact Effects", level), m => m.defaultImpactEffect = new ImpactEffectManager.ImpactEffect
+            {
+                combinedParticleEmittersPrefab = Content.Prefab(fx).GetComponent<CombinedParticleEmitters>(), audioEventPrefab = Content.OneShot("impact"),
+            });
         }
 
         [Fact]
