@@ -142,6 +142,18 @@ public partial class HUDManager : MonoBehaviour {
 
 		public virtual void SetOwner(HUDManager hm){ this.owner = hm; }
 
+		private int timedFrame;
+
+		/// <summary>
+		/// The time to count an element's timer down by: the frame's time on its first draw in a
+		/// frame, 0 on the other passes and GUI events of that frame.
+		/// </summary>
+		protected float FrameTime(){
+			if (this.timedFrame == Time.frameCount) return 0f;
+			this.timedFrame = Time.frameCount;
+			return Time.deltaTime;
+		}
+
 		/// <summary>
 		/// Elements are drawn in two passes. The first pass is an optional "reflection", scaled by
 		/// reflectScale around the HUD centre and with alpha multiplied by reflectAlphaScale. The
@@ -288,7 +300,6 @@ public partial class HUDManager : MonoBehaviour {
 		public float fadeDuration = 1.0f;
 		public TextAnchor textAnchor;
 		private float fadeTime;
-		private int fadeFrame;
 		public ControlAlignment textAlignment;
 
 		public void KickInfo(string s){
@@ -300,11 +311,7 @@ public partial class HUDManager : MonoBehaviour {
 
 		public override void OnDrawGUI(){
 			if (this.fadeTime > 0f) {
-				// Once a frame, however often the passes and GUI events draw it.
-				if (this.fadeFrame != Time.frameCount) {
-					this.fadeFrame = Time.frameCount;
-					this.fadeTime = Mathf.Max (0f, this.fadeTime - Time.deltaTime);
-				}
+				this.fadeTime = Mathf.Max (0f, this.fadeTime - FrameTime());
 				TextAnchor saved = GUI.skin.label.alignment;
 				GUI.skin.label.alignment = this.textAnchor;
 				Color savedColor = GUI.color;
@@ -344,7 +351,6 @@ public partial class HUDManager : MonoBehaviour {
 		public float fadeDuration = 1.0f;
 		public TextAnchor textAnchor;
 		private float fadeTime;
-		private int fadeFrame;
 		public ControlAlignment textAlignment;
 
 		public void KickInfo(string s){
@@ -355,11 +361,7 @@ public partial class HUDManager : MonoBehaviour {
 		public override void OnDrawGUI(){
 			// Unlike the level info, nothing is drawn once the loading notice has faded out.
 			if (this.fadeTime > 0f) {
-				// Once a frame, however often the passes and GUI events draw it.
-				if (this.fadeFrame != Time.frameCount) {
-					this.fadeFrame = Time.frameCount;
-					this.fadeTime = Mathf.Max (0f, this.fadeTime - Time.deltaTime);
-				}
+				this.fadeTime = Mathf.Max (0f, this.fadeTime - FrameTime());
 				TextAnchor saved = GUI.skin.label.alignment;
 				GUI.skin.label.alignment = this.textAnchor;
 				Color savedColor = GUI.color;
@@ -808,7 +810,6 @@ public partial class HUDManager : MonoBehaviour {
 		public ControlAlignment warnAlignment;
 
 		private float warningTime;
-		private int warningFrame;
 
 		public float warningStartTime = 1f;
 		public AudioEvent hudWarningSoundPrefab;
@@ -820,11 +821,7 @@ public partial class HUDManager : MonoBehaviour {
 
 		public override void OnDrawGUI(){
 			if (this.warningTime > 0f){
-				// Once a frame, however often the passes and GUI events draw it.
-				if (this.warningFrame != Time.frameCount) {
-					this.warningFrame = Time.frameCount;
-					this.warningTime -= Time.deltaTime;
-				}
+				this.warningTime -= FrameTime();
 				if (this.warningOn != null && this.warningOff != null)
 				{
 					/* grabbing width and height from texture*/

@@ -48,15 +48,6 @@ public class IMC : MonoBehaviour
         motor = GetComponent<CharacterMotor>();
 		ragdollparts = transform.GetComponentsInChildren<Collider>();
 		StopRagdoll();
-		foreach(Collider c in ragdollparts)
-		{
-			if (c && c != collider)
-			{
-				c.gameObject.rigidbody.isKinematic = true;
-				c.gameObject.rigidbody.useGravity = false;
-				c.gameObject.rigidbody.detectCollisions = false;
-			}
-		}
     }
  
 	void FixedUpdate()

@@ -17,6 +17,12 @@ namespace Game.Tests
             RunUntil(() => GameManager.instance.CurrentState == GameManager.State.Running, 6, "the Hub to run");
         }
 
+        /// <summary>The music manager's voice playing that clip, or null.</summary>
+        static AudioSource Track(string clip)
+        {
+            return MusicManager.instance.GetComponentsInChildren<AudioSource>().SingleOrDefault(s => s.clip && s.clip.name == clip);
+        }
+
         /// <summary>The clips heard since the last reset whose names start with the prefix.</summary>
         static string[] Heard(string prefix)
         {
@@ -216,30 +222,29 @@ namespace Game.Tests
         {
             OpenHub();
             MusicManager mm = MusicManager.instance;
-            Func<string, AudioSource> track = n => mm.GetComponentsInChildren<AudioSource>().SingleOrDefault(s => s.clip.name == n);
             mm.PlayCombatMusic();
             Wait(0.5f);
-            Assert.InRange(track("music_idle").volume, 0.05f, 0.39f);
-            Assert.InRange(track("music_combat").volume, 0.01f, 0.39f);
+            Assert.InRange(Track("music_idle").volume, 0.05f, 0.39f);
+            Assert.InRange(Track("music_combat").volume, 0.01f, 0.39f);
             Wait(8f);
-            Assert.Null(track("music_idle"));
-            Assert.Equal(0.4f, track("music_combat").volume, 3);
+            Assert.Null(Track("music_idle"));
+            Assert.Equal(0.4f, Track("music_combat").volume, 3);
             mm.StopCombatMusic();
             Wait(9f);
-            Assert.Null(track("music_combat"));
+            Assert.Null(Track("music_combat"));
             UserManager.instance.MusicVolume = 0.7f;
             Wait(0.1f);
-            Assert.Equal(0.7f, track("music_idle").volume, 3);
+            Assert.Equal(0.7f, Track("music_idle").volume, 3);
             Assert.Equal(new[] { "music_idle", "music_combat", "music_idle" }, Heard("music_"));
 
             GameManager.instance.PlayerDied();
             Host.Step();
-            Assert.Null(track("music_idle"));
+            Assert.Null(Track("music_idle"));
             RunUntil(() => GameManager.instance.CurrentState == GameManager.State.Running, 8, "the level to run again");
-            Assert.NotNull(track("music_idle"));
+            Assert.NotNull(Track("music_idle"));
             MovePlayer(6, 34);
             RunUntil(() => GameManager.instance.CurrentState == GameManager.State.AccessRestricted, 5, "the access restriction");
-            Assert.Null(track("music_idle"));
+            Assert.Null(Track("music_idle"));
         }
 
         [Fact]
@@ -247,15 +252,14 @@ namespace Game.Tests
         {
             OpenHub();
             MusicManager mm = MusicManager.instance;
-            Func<string, AudioSource> track = n => mm.GetComponentsInChildren<AudioSource>().SingleOrDefault(s => s.clip && s.clip.name == n);
             mm.PlayCombatMusic();
             Wait(5f);
             mm.StopCombatMusic();
             Wait(0.5f);
             mm.PlayCombatMusic();
             Wait(9f);
-            Assert.Null(track("music_idle"));
-            Assert.Equal(0.4f, track("music_combat").volume, 3);
+            Assert.Null(Track("music_idle"));
+            Assert.Equal(0.4f, Track("music_combat").volume, 3);
 
             mm.StopCombatMusic();
             Wait(9f);
@@ -263,23 +267,23 @@ namespace Game.Tests
             Host.Step();
             UserManager.instance.MusicVolume = 1f;
             Wait(4.5f);
-            Assert.Null(track("music_idle"));
+            Assert.Null(Track("music_idle"));
             mm.StopCombatMusic();
             Wait(10f);
-            Assert.Null(track("music_combat"));
-            Assert.Equal(1f, track("music_idle").volume, 3);
+            Assert.Null(Track("music_combat"));
+            Assert.Equal(1f, Track("music_idle").volume, 3);
 
             mm.PlayCombatMusic();
             Wait(0.5f);
             GameManager.instance.PlayerDied();
             Wait(0.5f);
-            Assert.Null(track("music_combat"));
-            Assert.Null(track("music_idle"));
+            Assert.Null(Track("music_combat"));
+            Assert.Null(Track("music_idle"));
             RunUntil(() => Heard("barry_after_death").Any() && !SgtBarryManager.instance.Talking, 15, "Barry's line after the death");
             UserManager.instance.MusicVolume = 0.7f;
             Wait(3f);
-            Assert.Null(track("music_combat"));
-            Assert.Equal(0.7f, track("music_idle").volume, 3);
+            Assert.Null(Track("music_combat"));
+            Assert.Equal(0.7f, Track("music_idle").volume, 3);
         }
 
         [Fact]
