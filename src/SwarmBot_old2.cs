@@ -102,16 +102,7 @@ public class SwarmBot_old2 : MonoBehaviour {
 			if(chargeCollider) {
 				chargeCollider.gameObject.active = true;
 			}
-			if(state == State.Active) {
-				state = State.Rage;
-				// Either sound may be missing, as Awake allows.
-				if(sndNormal) {
-					sndNormal.Stop();
-				}
-				if(sndRage) {
-					sndRage.Play();
-				}
-			}
+			Rage();
 		}
 		else if(distance >= chargeDistance) {
 			charged = false;
@@ -127,6 +118,19 @@ public class SwarmBot_old2 : MonoBehaviour {
 		// Requests a new path every frame when usePathfinding is on; PathComplete replaces the
 		// path and restarts at index 0.
 		StartPathCreation();
+	}
+	// Switches an active bot to Rage and from the normal sound to the rage sound.
+	private void Rage() {
+		if(state == State.Active) {
+			state = State.Rage;
+			// Either sound may be missing, as Awake allows.
+			if(sndNormal) {
+				sndNormal.Stop();
+			}
+			if(sndRage) {
+				sndRage.Play();
+			}
+		}
 	}
 	private void Explode() {
 		if(sndExplodePrefab) {
@@ -151,15 +155,7 @@ public class SwarmBot_old2 : MonoBehaviour {
 	}
 	private void TakeHitInfo(HitInfo hi) {
 		// A hit rages the bot as coming near does, sounds included.
-		if(state == State.Active) {
-			state = State.Rage;
-			if(sndNormal) {
-				sndNormal.Stop();
-			}
-			if(sndRage) {
-				sndRage.Play();
-			}
-		}
+		Rage();
 		// Charge-collider and head hits kill outright. The head hit also drops a copy of the head
 		// that is knocked away by a force and destroyed after 5 s.
 		if(hi.hit.collider == chargeCollider) {
